@@ -1,0 +1,11 @@
+namespace SetupPagesLib
+{
+    public class WelcomeDialogInstallViewModel : InstallDirectorySettings
+    {
+        #region Constructors
+        public WelcomeDialogInstallViewModel()
+        {
+        }
+        #endregion
+    }
+}

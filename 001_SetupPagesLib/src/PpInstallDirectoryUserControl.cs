@@ -66,7 +66,7 @@ namespace SetupPagesLib
                     break;
                 case "IsInstallDirectoryConfigurable":
                     IsInstallDirectoryConfigurable = string.IsNullOrEmpty(propertyValue)
-                        || LayoutUtil.StrValueInterpreter.YesNoToBool(propertyValue);
+                        || WixInstallBA.LayoutUtil.StrValueInterpreter.YesNoToBool(propertyValue);
                     break;
                 case "LaunchInstalledApplication":
                     LaunchInstalledApplication = (propertyValue.Length > 0);

@@ -160,7 +160,7 @@ namespace SetupPagesLib
                 sw.Stop();
             }
 
-            if (WarningPage.Visibility == Visibility.Visible)
+            if (WarningPage.Dispatcher.Invoke(() => WarningPage.Visibility) == Visibility.Visible)
             {
                 sw.Start();
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "WaitWarningStarted");

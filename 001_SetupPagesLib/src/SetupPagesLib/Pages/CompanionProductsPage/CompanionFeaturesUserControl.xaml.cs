@@ -33,13 +33,13 @@ namespace SetupPagesLib
 
         private void UpdateWarningText()
         {
-            if (WixInstallBA.WixInstallBA.SetupViewModel.PlannedAction == WixToolset.BootstrapperApplicationApi.LaunchAction.Repair)
+            if (WixInstallBA.WixInstallBA.SetupViewModel.PlannedAction == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Repair)
             {
                 foreach (var companionProductViewModel in WixInstallBA.WixInstallBA.SetupViewModel.FlatenedCompanionList)
                 {
                     if (companionProductViewModel.FeatureViewModel.CheckedAtStart && !companionProductViewModel.FeatureViewModel.IsChecked)
                     {
-                        WixInstallBA.WixInstallBA.SetupViewModel.ActionButtonsWarningText = Resources.ModifyFeatureWarningMessage;
+                        WixInstallBA.WixInstallBA.SetupViewModel.ActionButtonsWarningText = WixInstallBA.Properties.Resources.ModifyFeatureWarningMessage;
                         return;
                     }
                 }

@@ -51,7 +51,7 @@ namespace SetupPagesLib
                 if (_layoutUIMode == null)
                 {
                     _layoutUIMode =
-                        new RelayCommand(param => WixInstallBA.WixInstallBA.SetupModel.Engine.SetVariableString("BeLayoutDisplay", param.ToString(), false));
+                        new RelayCommand(param => WixInstallBA.WixInstallBA.SetupModel.Engine.StringVariables["BeLayoutDisplay"] = param.ToString());
                 }
                 return _layoutUIMode;
             }

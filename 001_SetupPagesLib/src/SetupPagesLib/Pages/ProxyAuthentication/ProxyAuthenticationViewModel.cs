@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using WixInstallBA;
-using WixToolset.BootstrapperApplicationApi;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace SetupPagesLib
 {

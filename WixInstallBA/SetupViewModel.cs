@@ -7,8 +7,11 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Windows.Interop;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using SetupPagesLib;
+using UsersAddedPackageInstaller;
 using WixInstallBA.LayoutUtil;
 
 namespace WixInstallBA
@@ -505,6 +508,13 @@ namespace WixInstallBA
             _model.Result = e.Status;
             _restartRequired = e.Restart == ApplyRestart.RestartRequired;
             IsApplying = false;
+            List<FeatureViewModel> addedPackages = _flatenedFeatureList.Where(feature => feature.IsThisAddedPackage).ToList();
+            bool installsPackages = PlannedAction == LaunchAction.Install || PlannedAction == LaunchAction.Modify || PlannedAction == LaunchAction.Repair;
+            if (!Failed(e.Status) && installsPackages && addedPackages.Count > 0)
+            {
+                InstallAddedPackages(addedPackages);
+            }
+
             OnUiThread(() =>
             {
                 EndSetup(Failed(e.Status) ? InstallState.Error : InstallState.Applied);
@@ -513,6 +523,69 @@ namespace WixInstallBA
                     WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
                 }
             });
+        }
+
+        private void InstallAddedPackages(List<FeatureViewModel> addedPackages)
+        {
+            string logFolder = Path.GetDirectoryName(_model.LogFilePath);
+            string folder = string.IsNullOrEmpty(logFolder) ? Path.GetTempPath() : logFolder;
+            string config = Path.Combine(folder, "UsersAddedPackages.xml");
+            string results = Path.Combine(folder, "UsersAddedPackagesResults.xml");
+            try
+            {
+                WriteAddedPackagesConfig(config, addedPackages);
+                RunUsersAddedPackageInstaller(config, results);
+                ReadAddedPackagesResults(results, addedPackages);
+            }
+            catch (Exception ex)
+            {
+                _model.Engine.Log(LogLevel.Error, "Failed to install the added packages: " + ex.Message);
+                OnUiThread(() => addedPackages.ForEach(feature => feature.InstallState = feature.RequestedState));
+            }
+        }
+
+        private static void WriteAddedPackagesConfig(string config, IEnumerable<FeatureViewModel> addedPackages)
+        {
+            new XElement("Packages", addedPackages.Select(feature => new XElement("MsiPackage",
+                new XAttribute("SourcePath", feature.AddedPackageSourcePath),
+                new XAttribute("Parameters", feature.CommandLineParameters))))
+                .Save(config);
+        }
+
+        private void RunUsersAddedPackageInstaller(string config, string results)
+        {
+            string installer = Path.Combine(Path.GetDirectoryName(typeof(SetupViewModel).Assembly.Location), "UsersAddedPackageInstaller.exe");
+            var startInfo = new ProcessStartInfo(installer)
+            {
+                UseShellExecute = true,
+                Verb = "runas",
+                CreateNoWindow = true,
+                Arguments = "\"/cfg=" + config + "\" \"/log=" + results + "\"",
+            };
+            _model.Engine.Log(LogLevel.Standard, "Installing the added packages: " + installer + " " + startInfo.Arguments);
+            using (Process process = Process.Start(startInfo))
+            {
+                process.WaitForExit();
+            }
+        }
+
+        private void ReadAddedPackagesResults(string results, List<FeatureViewModel> addedPackages)
+        {
+            Results installed;
+            using (var reader = new StreamReader(results))
+            {
+                installed = (Results)new XmlSerializer(typeof(Results)).Deserialize(reader);
+            }
+
+            foreach (ResultsPackage package in installed.Package ?? new List<ResultsPackage>())
+            {
+                _model.Engine.Log(LogLevel.Standard, string.Format("Added package {0}: InstallStatus={1} {2} Log={3}", package.Source, package.InstallStatus, package.Remarks, package.InstallLogLoc));
+                FeatureViewModel feature = addedPackages.FirstOrDefault(f => string.Equals(f.AddedPackageSourcePath, package.Source, StringComparison.OrdinalIgnoreCase));
+                if (feature != null)
+                {
+                    OnUiThread(() => feature.InstallState = package.InstallStatus == "0" ? InstallState.Installed : feature.RequestedState);
+                }
+            }
         }
 
         private void EndSetup(InstallState state)

@@ -156,11 +156,23 @@ namespace WixInstallBA
                 types = ex.Types.Where(t => t != null).ToArray();
             }
 
-            var extensionTypes = types.Where(t => typeof(IBeBootstrapperApplication).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract);
-            foreach (Type extensionType in extensionTypes)
+            foreach (Type extensionType in types.Where(IsExtension))
             {
                 SetupModel.Engine.Log(LogLevel.Standard, "Registering extension " + extensionType.FullName);
                 ((IBeBootstrapperApplication)Activator.CreateInstance(extensionType)).Register(application);
+            }
+        }
+
+        private static bool IsExtension(Type type)
+        {
+            try
+            {
+                return type.IsClass && !type.IsAbstract && typeof(IBeBootstrapperApplication).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose base cannot be loaded here is no extension.
+                return false;
             }
         }
 

@@ -67,6 +67,7 @@ namespace SetupPagesLib
                 }
                 else
                 {
+                    info.Regex = AddedPackRegex;
                     if (!info.IsValidPath())
                     {
                         WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard,

@@ -20,6 +20,7 @@ namespace WixInstallBA
         private Visibility _isPathValueList = Visibility.Hidden;
         private Visibility _isMsiPropertyNameValueList = Visibility.Hidden;
         private List<string> _msiPropertyNames;
+        private bool _isAddedPackageControlInEditMode;
 
         #endregion
 
@@ -75,7 +76,11 @@ namespace WixInstallBA
         }
 
         /// <summary>Gets or sets whether the page edits a package added before.</summary>
-        public bool IsAddedPackageControlInEditMode { get; set; }
+        public bool IsAddedPackageControlInEditMode
+        {
+            get { return _isAddedPackageControlInEditMode; }
+            set { _isAddedPackageControlInEditMode = value; OnPropertyChanged(nameof(IsAddedPackageControlInEditMode)); }
+        }
 
         /// <summary>Gets the folders and packages that match the path typed.</summary>
         public ObservableCollection<string> PackagePathOptionsList { get; } = new ObservableCollection<string>();

@@ -28,8 +28,7 @@ namespace WixInstallBA
         #region Constructors
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="SetupView"/> class: loads every page of the layout, hidden,
-        /// and shows the initializing page.
+        /// Initializes a new instance of the <see cref="SetupView"/> class.
         /// </summary>
         /// <param name="viewModel">The view model of the pages.</param>
         public SetupView(SetupViewModel viewModel)
@@ -37,13 +36,6 @@ namespace WixInstallBA
             InitializeComponent();
             _viewModel = viewModel;
             DataContext = viewModel;
-            foreach (string typeName in WixInstallBA.SetupModel.LayoutSettings.Pages)
-            {
-                LoadPage(typeName);
-            }
-
-            _basePage = GetPageByName("InitializingPage");
-            ShowPage(_basePage);
         }
 
         #endregion
@@ -269,6 +261,21 @@ namespace WixInstallBA
             {
                 MessageBox.Show(this, error, title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// Loads every page of the layout, hidden, and shows the initializing page. The pages find this view
+        /// through <see cref="WixInstallBA.SetupView"/> while they load.
+        /// </summary>
+        internal void LoadPages()
+        {
+            foreach (string typeName in WixInstallBA.SetupModel.LayoutSettings.Pages)
+            {
+                LoadPage(typeName);
+            }
+
+            _basePage = GetPageByName("InitializingPage");
+            ShowPage(_basePage);
         }
 
         private void LoadPage(string typeName)

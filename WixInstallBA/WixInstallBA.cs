@@ -129,6 +129,7 @@ namespace WixInstallBA
 
             SetupViewModel = new SetupViewModel();
             s_setupView = new SetupView(SetupViewModel);
+            SetupView.LoadPages();
             if (SetupModel.Display == Display.Full || SetupModel.Display == Display.Passive)
             {
                 SetupView.Show();

@@ -89,22 +89,7 @@ namespace WixInstallBA
 
             set
             {
-                _isChecked = value;
-                foreach (FeatureViewModel child in _children)
-                {
-                    child.IsChecked = value;
-                }
-
-                OnPropertyChanged(nameof(IsChecked));
-                for (FeatureViewModel feature = this; feature != null; feature = feature.Parent)
-                {
-                    feature.OnPropertyChanged(nameof(IsCheckedInFeatureTree));
-                }
-
-                foreach (FeatureViewModel child in _children)
-                {
-                    child.OnPropertyChanged(nameof(IsSelectionEnabled));
-                }
+                SetIsChecked(value, true);
             }
         }
 
@@ -175,6 +160,38 @@ namespace WixInstallBA
 
         /// <summary>Gets or sets the state requested for the feature by the plan.</summary>
         internal InstallState RequestedState { get; set; } = InstallState.Local;
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Chooses the feature or not.
+        /// </summary>
+        /// <param name="isChecked">True to choose it.</param>
+        /// <param name="withChildren">True when its children follow it, as on the user's click in the tree.</param>
+        internal void SetIsChecked(bool isChecked, bool withChildren)
+        {
+            _isChecked = isChecked;
+            if (withChildren)
+            {
+                foreach (FeatureViewModel child in _children)
+                {
+                    child.IsChecked = isChecked;
+                }
+            }
+
+            OnPropertyChanged(nameof(IsChecked));
+            for (FeatureViewModel feature = this; feature != null; feature = feature.Parent)
+            {
+                feature.OnPropertyChanged(nameof(IsCheckedInFeatureTree));
+            }
+
+            foreach (FeatureViewModel child in _children)
+            {
+                child.OnPropertyChanged(nameof(IsSelectionEnabled));
+            }
+        }
 
         #endregion
     }

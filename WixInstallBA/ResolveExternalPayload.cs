@@ -74,11 +74,13 @@ namespace WixInstallBA
             catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
             {
                 WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "The proxy wants credentials for " + _downloadSource);
-                if (ProxyAuthenticationNeeded != null)
+                if (ProxyAuthenticationNeeded == null)
                 {
-                    ProxyAuthenticationNeeded(this, EventArgs.Empty);
-                    SetupPagesLib.ProxyAuthenticationNeeded.Are.WaitOne();
+                    return;
                 }
+
+                ProxyAuthenticationNeeded(this, EventArgs.Empty);
+                SetupPagesLib.ProxyAuthenticationNeeded.Are.WaitOne();
             }
             catch (WebException ex)
             {
@@ -89,8 +91,9 @@ namespace WixInstallBA
             if (_credential != null)
             {
                 WixInstallBA.SetupModel.Engine.SetDownloadSource(e.PackageOrContainerId, e.PayloadId, e.DownloadSource, _credential.UserName, _credential.Password);
-                e.Result = Result.Download;
             }
+
+            e.Result = Result.Download;
         }
 
         private void Request(string address, NetworkCredential credential)

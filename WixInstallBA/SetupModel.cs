@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace WixInstallBA
@@ -24,6 +25,14 @@ namespace WixInstallBA
         /// Called when a bundle variable is set to a new value through <see cref="SetStringVariable"/>.
         /// </summary>
         public BundlePropertyChanged BundlePropertyChanged;
+
+        // The variables that the pages' view models follow through BundlePropertyChanged.
+        private static readonly string[] s_followedVariables =
+        {
+            "InstallDirectory", "ConfigurationDirectory", "InstallDesktopShortcut", "IsInstallDirectoryConfigurable",
+            "LaunchInstalledApplication", "BeWarningMessage", "OrganizationDirectory", "WorkSpacesDirectory",
+            "WorkSpacesLabel", "WixBundleLayoutDirectory",
+        };
 
         private readonly Dictionary<string, string> _variablesSetInThisRun = new Dictionary<string, string>();
         private LaunchAction _plannedAction;
@@ -201,6 +210,18 @@ namespace WixInstallBA
             if (changed)
             {
                 BundlePropertyChanged?.Invoke(this, name, value);
+            }
+        }
+
+        /// <summary>
+        /// Tells <see cref="BundlePropertyChanged"/> the value that the bundle gives each variable the pages follow,
+        /// once the pages are created.
+        /// </summary>
+        internal void AnnounceBundleVariables()
+        {
+            foreach (string name in s_followedVariables.Where(IsWixVariableExists))
+            {
+                BundlePropertyChanged?.Invoke(this, name, SafeStringVariable(name));
             }
         }
 

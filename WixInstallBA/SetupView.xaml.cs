@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -117,13 +118,17 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Shows a page out of the UI sequence.
+        /// Shows a page out of the UI sequence; showing the page of the UI sequence (or the progress page) again returns to it.
         /// </summary>
         /// <param name="page">The page to show.</param>
         /// <param name="rememberCurrentPage">True to come back to the page shown now when the modal page is left.</param>
         public void ButtonClick_PageChange_Modal(object sender, RoutedEventArgs e, Grid page, bool rememberCurrentPage)
         {
-            if (rememberCurrentPage && CurrentPage != null)
+            if (page == _basePage)
+            {
+                _modalStack.Clear();
+            }
+            else if (rememberCurrentPage && CurrentPage != null)
             {
                 _modalStack.Push(CurrentPage);
             }
@@ -171,6 +176,10 @@ namespace WixInstallBA
             if (_viewModel.IsApplying)
             {
                 _viewModel.IsCancelled = true;
+                if (CurrentPage == GetPageByName("WarningPage"))
+                {
+                    _viewModel.CancelWarning();
+                }
             }
             else
             {
@@ -291,6 +300,23 @@ namespace WixInstallBA
             catch (Exception ex)
             {
                 WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Failed to load page " + typeName + ": " + ex);
+            }
+        }
+
+        /// <summary>
+        /// Closing the window ends the setup; during an apply, the window stays and the apply is cancelled, as Cancel does.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (_viewModel.IsApplying)
+            {
+                e.Cancel = true;
+                ButtonClick_PageChange_Cancel(this, null);
+            }
+            else
+            {
+                WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
             }
         }
 

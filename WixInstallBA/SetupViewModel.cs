@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Threading;
 using System.Windows.Interop;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -32,7 +31,8 @@ namespace WixInstallBA
         private readonly HashSet<FeatureViewModel> _detectedMsiFeatures = new HashSet<FeatureViewModel>();
         private InstallState _installState = InstallState.Initializing;
         private string _maintenanceModeAction = string.Empty;
-        private WarningViewModel _warningViewModel;
+        private WarningViewModel _warningViewModel = new WarningViewModel();
+        private ExecuteMsiMessageEventArgs _pendingWarning;
         private bool _isCancelEnabled = true;
         private bool _installFailedForAFeature;
         private string _invalidConfigDirDirectoryText = string.Empty;
@@ -257,6 +257,15 @@ namespace WixInstallBA
             _model.SetStringVariable("BeCcEdition", editionId);
         }
 
+        /// <summary>
+        /// Answers the warning shown with Cancel: the warning page leaves, and the engine, which it held, gets the answer.
+        /// </summary>
+        internal void CancelWarning()
+        {
+            _pendingWarning.Result = Result.Cancel;
+            WarningViewModel.ResultIsPending = false;
+        }
+
         private static void OnUiThread(Action action)
         {
             if (WixInstallBA.WixInstallBADispatcher.CheckAccess())
@@ -299,7 +308,7 @@ namespace WixInstallBA
         {
             feature.FeatureNodeMachineState.Present = present;
             feature.Comments = state;
-            feature.IsChecked = present || !_model.IsMaintenanceMode;
+            feature.SetIsChecked(present || !_model.IsMaintenanceMode, false);
             feature.CheckedAtStart = feature.IsChecked;
         }
 
@@ -371,14 +380,13 @@ namespace WixInstallBA
                 }
 
                 InstallState = _model.IsMaintenanceMode ? InstallState.Installed : InstallState.NotPresent;
-                if (!_model.IsMaintenanceMode)
-                {
-                    WixInstallBA.SetupView.UpdateCurrentPageAndUISequence(PlannedAction.ToString());
-                }
-
                 if (_model.Display != Display.Full)
                 {
-                    ApplyCommand.Execute(null);
+                    WixInstallBA.SetupView.ButtonClick_PageChange_ProgressPage(null, null);
+                }
+                else if (!_model.IsMaintenanceMode || PlannedAction == LaunchAction.Layout)
+                {
+                    WixInstallBA.SetupView.UpdateCurrentPageAndUISequence(PlannedAction.ToString());
                 }
             });
         }
@@ -447,20 +455,17 @@ namespace WixInstallBA
                 return;
             }
 
-            var warning = new WarningViewModel(e.Message);
-            OnUiThread(() => WarningViewModel = warning);
-            bool warningShown = true;
-            while (!IsCancelled && warningShown)
+            // The warning page follows this one WarningViewModel: it shows itself when the view model is set anew,
+            // holds the engine in its own handler, called next, and leaves when ResultIsPending turns false.
+            _pendingWarning = e;
+            OnUiThread(() =>
             {
-                Thread.Sleep(100);
-                OnUiThread(() => warningShown = WixInstallBA.SetupView.CurrentPage == WixInstallBA.SetupView.GetPageByName("WarningPage"));
-            }
-
-            OnUiThread(() => warning.ResultIsPending = false);
-            if (IsCancelled)
-            {
-                e.Result = Result.Cancel;
-            }
+                WarningViewModel warning = WarningViewModel;
+                warning.Message = e.Message;
+                warning.ResultIsPending = true;
+                WarningViewModel = null;
+                WarningViewModel = warning;
+            });
         }
 
         private void ExecuteFilesInUse(object sender, ExecuteFilesInUseEventArgs e)
@@ -507,22 +512,14 @@ namespace WixInstallBA
         {
             _model.Result = e.Status;
             _restartRequired = e.Restart == ApplyRestart.RestartRequired;
-            IsApplying = false;
-            List<FeatureViewModel> addedPackages = _flatenedFeatureList.Where(feature => feature.IsThisAddedPackage).ToList();
+            List<FeatureViewModel> addedPackages = _flatenedFeatureList.Where(feature => feature.IsThisAddedPackage && feature.IsChecked).ToList();
             bool installsPackages = PlannedAction == LaunchAction.Install || PlannedAction == LaunchAction.Modify || PlannedAction == LaunchAction.Repair;
             if (!Failed(e.Status) && installsPackages && addedPackages.Count > 0)
             {
                 InstallAddedPackages(addedPackages);
             }
 
-            OnUiThread(() =>
-            {
-                EndSetup(Failed(e.Status) ? InstallState.Error : InstallState.Applied);
-                if (_model.Display != Display.Full)
-                {
-                    WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
-                }
-            });
+            OnUiThread(() => EndSetup(Failed(e.Status) ? InstallState.Error : InstallState.Applied));
         }
 
         private void InstallAddedPackages(List<FeatureViewModel> addedPackages)
@@ -590,8 +587,13 @@ namespace WixInstallBA
 
         private void EndSetup(InstallState state)
         {
+            IsApplying = false;
             ZipLogFiles();
             InstallState = state;
+            if (_model.Display != Display.Full)
+            {
+                WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
+            }
         }
 
         private void ZipLogFiles()

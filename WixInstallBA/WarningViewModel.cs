@@ -1,29 +1,53 @@
 namespace WixInstallBA
 {
     /// <summary>
-    /// A warning of a package that waits for the user on the warning page.
+    /// The warning of a package that waits for the user on the warning page; one for the whole run.
     /// </summary>
     public class WarningViewModel : SetupNotifyPropertyChanged
     {
-        private bool _resultIsPending = true;
+        #region Fields
+
+        private string _message = string.Empty;
+        private bool _resultIsPending;
+
+        #endregion
+
+        #region Properties
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="WarningViewModel"/> class.
+        /// Gets or sets the warning's text.
         /// </summary>
-        /// <param name="message">The warning's text.</param>
-        public WarningViewModel(string message)
+        public string Message
         {
-            Message = message;
+            get
+            {
+                return _message;
+            }
+
+            set
+            {
+                _message = value;
+                OnPropertyChanged("Message");
+            }
         }
 
-        /// <summary>Gets the warning's text.</summary>
-        public string Message { get; }
-
-        /// <summary>Gets or sets whether the engine still waits for the user.</summary>
+        /// <summary>
+        /// Gets or sets whether the engine still waits for the user.
+        /// </summary>
         public bool ResultIsPending
         {
-            get { return _resultIsPending; }
-            set { _resultIsPending = value; OnPropertyChanged(nameof(ResultIsPending)); }
+            get
+            {
+                return _resultIsPending;
+            }
+
+            set
+            {
+                _resultIsPending = value;
+                OnPropertyChanged("ResultIsPending");
+            }
         }
+
+        #endregion
     }
 }

@@ -130,6 +130,7 @@ namespace WixInstallBA
             SetupViewModel = new SetupViewModel();
             s_setupView = new SetupView(SetupViewModel);
             SetupView.LoadPages();
+            SetupModel.AnnounceBundleVariables();
             if (SetupModel.Display == Display.Full || SetupModel.Display == Display.Passive)
             {
                 SetupView.Show();

@@ -4,6 +4,8 @@ namespace WixInstallBA.Tests
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
     using System.Xml.Linq;
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
     using SetupPagesLib;
@@ -78,6 +80,8 @@ namespace WixInstallBA.Tests
             _engine.Numerics["WixBundleInstalled"] = 1;
             IBootstrapperApplication burn = _engine.Start(Display.Full, LaunchAction.Modify);
             SetupViewModel viewModel = WixInstallBA.SetupViewModel;
+            burn.OnDetectMsiFeature("MainPackage", "Help", FeatureState.Absent);
+            burn.OnDetectMsiFeature("MainPackage", "Main", FeatureState.Local);
             burn.OnDetectPackageComplete("MainPackage", 0, PackageState.Present);
             burn.OnDetectPackageComplete("CompanionProductPackage", 0, PackageState.Absent);
             burn.OnDetectPackageComplete("SampleDatasetPackage", 0, PackageState.Present);
@@ -92,6 +96,9 @@ namespace WixInstallBA.Tests
             Assert.Equal(RequestState.Present, Plan(burn, "CompanionProductPackage"));
             Assert.Equal(RequestState.Absent, Plan(burn, "SampleDatasetPackage"));
             Assert.Equal(RequestState.Cache, Plan(burn, "PackageNotInTheLayout"));
+            FeatureState help = FeatureState.Unknown;
+            burn.OnPlanMsiFeature("MainPackage", "Help", ref help);
+            Assert.Equal(FeatureState.Absent, help);
 
             burn.OnExecutePackageComplete("MainPackage", 0, ApplyRestart.None, 0);
             burn.OnExecutePackageComplete("CompanionProductPackage", unchecked((int)0x80070643), ApplyRestart.None, 0);
@@ -121,12 +128,16 @@ namespace WixInstallBA.Tests
             WixInstallBA.SetupModel.PlannedAction = LaunchAction.Install;
             FeatureViewModel succeeding = AddPackage("good.exe", 0, "/quiet");
             FeatureViewModel failing = AddPackage("bad.exe", 5, "/log x");
+            FeatureViewModel leftOut = AddPackage("leftOut.exe", 0, "/quiet");
+            leftOut.IsChecked = false;
 
             burn.OnApplyComplete(0, ApplyRestart.None);
 
             Assert.Equal("/quiet", File.ReadAllText(Path.Combine(_dir, "good.exe.args")).Trim());
             Assert.Equal(InstallState.Installed, succeeding.InstallState);
             Assert.Equal(InstallState.Local, failing.InstallState);
+            Assert.False(File.Exists(Path.Combine(_dir, "leftOut.exe.args")));
+            Assert.Equal(InstallState.NotPresent, leftOut.InstallState);
             Assert.Equal(InstallState.Applied, WixInstallBA.SetupViewModel.InstallState);
             Assert.True(File.Exists(WixInstallBA.SetupViewModel.ZipPathAllLogFiles));
         }
@@ -150,7 +161,43 @@ namespace WixInstallBA.Tests
             Assert.Equal(@"C:\Program Files\Product", (string)export.Descendants("Property").Single(p => (string)p.Attribute("Name") == "InstallDirectory").Attribute("Value"));
 
             CliConfigFile.ExportPath = Path.Combine(_dir, "missing");
-            Assert.DoesNotContain(file, CliConfigFile.ExportFeaturesProperties());
+            Assert.StartsWith("The configuration could not be exported", CliConfigFile.ExportFeaturesProperties());
+            Assert.Single(Directory.GetFiles(_dir, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void BundleVariables_ReachThePagesThatFollowThem()
+        {
+            _engine.Strings["ProgramDataFolder"] = @"C:\ProgramData\";
+            _engine.Strings["OrganizationDirectory"] = "[ProgramDataFolder]Organization";
+            _engine.Start(Display.Full, LaunchAction.Install);
+            var workSpaces = new CustomWorkSpacesViewModel();
+
+            WixInstallBA.SetupModel.AnnounceBundleVariables();
+
+            Assert.Equal(@"C:\ProgramData\Organization", workSpaces.OrganizationDirectory);
+            Assert.Null(workSpaces.WorkSpacesLabel);
+        }
+
+        [Fact]
+        public void Download_IsLeftToBurnWhenTheSourceAnswers_WithoutAProxyLogin()
+        {
+            IBootstrapperApplication burn = _engine.Start(Display.Full, LaunchAction.Install);
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string source = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/Product.msi";
+            port.Stop();
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(source.Replace("Product.msi", string.Empty));
+                listener.Start();
+                listener.BeginGetContext(request => listener.EndGetContext(request).Response.Close(), null);
+
+                Assert.Equal(Result.Download, burn.OnResolveSource("MainPackage", "Product.msi", @"C:\Cache\Product.msi", source));
+            }
+
+            Assert.Equal(Result.None, burn.OnResolveSource("MainPackage", "Product.msi", @"C:\Cache\Product.msi", source));
         }
 
         private static RequestState Plan(IBootstrapperApplication burn, string packageId)
@@ -170,7 +217,7 @@ namespace WixInstallBA.Tests
             File.WriteAllText(path, $"#!/bin/sh\necho \"$@\" > \"$0.args\"\nexit {exitCode}\n");
             Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
             var node = new FeatureNode { Id = name, Package = string.Empty, Title = name, Parent = string.Empty, IsCompanionFeature = "no", IsCompanionProduct = "no" };
-            var feature = new FeatureViewModel(node, null) { IsThisAddedPackage = true, AddedPackageSourcePath = path, CommandLineParameters = parameters };
+            var feature = new FeatureViewModel(node, null) { IsThisAddedPackage = true, IsChecked = true, AddedPackageSourcePath = path, CommandLineParameters = parameters };
             WixInstallBA.SetupViewModel.FlatenedFeatureList.Add(feature);
             return feature;
         }

@@ -51,7 +51,7 @@ namespace SetupPagesLib
             else
             {
                 PackageCacheSettings.PackageCacheLocation = string.Empty;
-                PackageCacheSettings.PackageCacheLocationAlreadyDefined = true;
+                PackageCacheSettings.PackageCacheLocationAlreadyDefined = false;
                 PackageCacheSettings.Error = string.Empty;
                 PackageCacheRedefineTextBox.Text = string.Empty;
             }

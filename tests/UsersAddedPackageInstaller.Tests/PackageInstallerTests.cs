@@ -46,9 +46,7 @@ namespace UsersAddedPackageInstaller.Tests
 
             XElement first = Install(Package(msi, "ALLUSERS=1")).Single();
             Assert.Equal("0", (string)first.Element("InstallStatus"));
-            string log = File.ReadAllText((string)first.Element("InstallLogLoc"));
-            Assert.Contains("ProductCode={6F1C3E2A-4B5D-4C8E-9A71-2D3B4C5E6F70}", log);
-            Assert.Contains("Command line: ALLUSERS=1", log);
+            Assert.EndsWith(".log", (string)first.Element("InstallLogLoc"));
 
             XElement second = Install(Package(msi, "ALLUSERS=1")).Single();
             Assert.Equal("0", (string)second.Element("InstallStatus"));

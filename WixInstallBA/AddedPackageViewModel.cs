@@ -26,7 +26,9 @@ namespace WixInstallBA
 
         #region Properties
 
-        /// <summary>Gets or sets the package's path; setting it lists the matching folders and packages.</summary>
+        /// <summary>
+        /// Gets or sets the package's path; setting it lists the matching folders and packages.
+        /// </summary>
         public string AddedPackagePath
         {
             get
@@ -38,7 +40,7 @@ namespace WixInstallBA
             {
                 _addedPackagePath = value ?? string.Empty;
                 _msiPropertyNames = null;
-                OnPropertyChanged(nameof(AddedPackagePath));
+                OnPropertyChanged("AddedPackagePath");
                 PackagePathOptionsList.Clear();
                 foreach (string option in PathOptions(_addedPackagePath))
                 {
@@ -49,7 +51,9 @@ namespace WixInstallBA
             }
         }
 
-        /// <summary>Gets or sets the package's parameters; setting them lists the MSI properties that the last word starts.</summary>
+        /// <summary>
+        /// Gets or sets the package's parameters; setting them lists the MSI properties that the last word starts.
+        /// </summary>
         public string CommandLineParameters
         {
             get
@@ -60,7 +64,7 @@ namespace WixInstallBA
             set
             {
                 _commandLineParameters = value ?? string.Empty;
-                OnPropertyChanged(nameof(CommandLineParameters));
+                OnPropertyChanged("CommandLineParameters");
                 CommandLineParameterHelperList.Clear();
                 string lastWord = LastWord(_commandLineParameters);
                 if (lastWord.Length > 0 && !lastWord.Contains("="))
@@ -75,31 +79,65 @@ namespace WixInstallBA
             }
         }
 
-        /// <summary>Gets or sets whether the page edits a package added before.</summary>
+        /// <summary>
+        /// Gets or sets whether the page edits a package added before.
+        /// </summary>
         public bool IsAddedPackageControlInEditMode
         {
-            get { return _isAddedPackageControlInEditMode; }
-            set { _isAddedPackageControlInEditMode = value; OnPropertyChanged(nameof(IsAddedPackageControlInEditMode)); }
+            get
+            {
+                return _isAddedPackageControlInEditMode;
+            }
+
+            set
+            {
+                _isAddedPackageControlInEditMode = value;
+                OnPropertyChanged("IsAddedPackageControlInEditMode");
+            }
         }
 
-        /// <summary>Gets the folders and packages that match the path typed.</summary>
+        /// <summary>
+        /// Gets the folders and packages that match the path typed.
+        /// </summary>
         public ObservableCollection<string> PackagePathOptionsList { get; } = new ObservableCollection<string>();
 
-        /// <summary>Gets the MSI properties that match the last word typed.</summary>
+        /// <summary>
+        /// Gets the MSI properties that match the last word typed.
+        /// </summary>
         public ObservableCollection<string> CommandLineParameterHelperList { get; } = new ObservableCollection<string>();
 
-        /// <summary>Gets or sets whether the path options are shown.</summary>
+        /// <summary>
+        /// Gets or sets whether the path options are shown.
+        /// </summary>
         public Visibility IsPathValueList
         {
-            get { return _isPathValueList; }
-            set { _isPathValueList = value; OnPropertyChanged(nameof(IsPathValueList)); }
+            get
+            {
+                return _isPathValueList;
+            }
+
+            set
+            {
+                _isPathValueList = value;
+                OnPropertyChanged("IsPathValueList");
+            }
         }
 
-        /// <summary>Gets or sets whether the MSI property names are shown.</summary>
+        /// <summary>
+        /// Gets or sets whether the MSI property names are shown.
+        /// </summary>
         public Visibility IsMsiPropertyNameValueList
         {
-            get { return _isMsiPropertyNameValueList; }
-            set { _isMsiPropertyNameValueList = value; OnPropertyChanged(nameof(IsMsiPropertyNameValueList)); }
+            get
+            {
+                return _isMsiPropertyNameValueList;
+            }
+
+            set
+            {
+                _isMsiPropertyNameValueList = value;
+                OnPropertyChanged("IsMsiPropertyNameValueList");
+            }
         }
 
         #endregion

@@ -18,8 +18,15 @@ namespace WixInstallBA
         [System.Xml.Serialization.XmlElementAttribute("WixPackageProperties")]
         public BootstrapperApplicationDataWixPackageProperties[] WixPackageProperties
         {
-            get { return this.wixPackagePropertiesField; }
-            set { this.wixPackagePropertiesField = value; }
+            get
+            {
+                return this.wixPackagePropertiesField;
+            }
+
+            set
+            {
+                this.wixPackagePropertiesField = value;
+            }
         }
 
         /// <summary>
@@ -47,24 +54,85 @@ namespace WixInstallBA
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
     public partial class BootstrapperApplicationDataWixPackageProperties
     {
-        /// <remarks/>
-        [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string Package { get; set; }
+        private string packageField;
+        private string permanentField;
+        private string compressedField;
+        private string installedSizeField;
+        private string packageSizeField;
 
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string Permanent { get; set; }
+        public string Package
+        {
+            get
+            {
+                return this.packageField;
+            }
+
+            set
+            {
+                this.packageField = value;
+            }
+        }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string Compressed { get; set; }
+        public string Permanent
+        {
+            get
+            {
+                return this.permanentField;
+            }
+
+            set
+            {
+                this.permanentField = value;
+            }
+        }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string InstalledSize { get; set; }
+        public string Compressed
+        {
+            get
+            {
+                return this.compressedField;
+            }
+
+            set
+            {
+                this.compressedField = value;
+            }
+        }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string PackageSize { get; set; }
+        public string InstalledSize
+        {
+            get
+            {
+                return this.installedSizeField;
+            }
+
+            set
+            {
+                this.installedSizeField = value;
+            }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string PackageSize
+        {
+            get
+            {
+                return this.packageSizeField;
+            }
+
+            set
+            {
+                this.packageSizeField = value;
+            }
+        }
     }
 }

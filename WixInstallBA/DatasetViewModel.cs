@@ -7,6 +7,8 @@ namespace WixInstallBA
     /// </summary>
     public class DatasetViewModel : SetupNotifyPropertyChanged
     {
+        #region Constructors
+
         /// <summary>
         /// Initializes a new instance of the <see cref="DatasetViewModel"/> class.
         /// </summary>
@@ -17,22 +19,43 @@ namespace WixInstallBA
             featureViewModel.PropertyChanged += FeatureViewModel_PropertyChanged;
         }
 
-        /// <summary>Gets the dataset's feature.</summary>
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the dataset's feature.
+        /// </summary>
         public FeatureViewModel FeatureViewModel { get; }
 
-        /// <summary>Gets or sets whether the dataset is chosen: its feature is checked.</summary>
+        /// <summary>
+        /// Gets or sets whether the dataset is chosen: its feature is checked.
+        /// </summary>
         public bool IsChecked
         {
-            get { return FeatureViewModel.IsChecked; }
-            set { FeatureViewModel.IsChecked = value; }
+            get
+            {
+                return FeatureViewModel.IsChecked;
+            }
+
+            set
+            {
+                FeatureViewModel.IsChecked = value;
+            }
         }
+
+        #endregion
+
+        #region Methods
 
         private void FeatureViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(FeatureViewModel.IsChecked))
             {
-                OnPropertyChanged(nameof(IsChecked));
+                OnPropertyChanged("IsChecked");
             }
         }
+
+        #endregion
     }
 }

@@ -5,13 +5,19 @@ namespace EllipsePathControl
     /// </summary>
     public enum EllipsisPlacement
     {
-        /// <summary>At the start.</summary>
+        /// <summary>
+        /// At the start.
+        /// </summary>
         Left,
 
-        /// <summary>In the middle.</summary>
+        /// <summary>
+        /// In the middle.
+        /// </summary>
         Center,
 
-        /// <summary>At the end.</summary>
+        /// <summary>
+        /// At the end.
+        /// </summary>
         Right,
     }
 }

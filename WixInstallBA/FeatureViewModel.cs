@@ -41,45 +41,83 @@ namespace WixInstallBA
 
         #region Properties
 
-        /// <summary>Gets the feature's node in the layout.</summary>
+        /// <summary>
+        /// Gets the feature's node in the layout.
+        /// </summary>
         public FeatureNode FeatureNodeFromLayout { get; }
 
-        /// <summary>Gets what detection found on the machine.</summary>
+        /// <summary>
+        /// Gets what detection found on the machine.
+        /// </summary>
         public FeatureNodeMachineState FeatureNodeMachineState { get; } = new FeatureNodeMachineState();
 
-        /// <summary>Gets the parent feature; null at the root.</summary>
+        /// <summary>
+        /// Gets the parent feature; null at the root.
+        /// </summary>
         internal FeatureViewModel Parent { get; }
 
-        /// <summary>Gets the title shown.</summary>
+        /// <summary>
+        /// Gets the title shown.
+        /// </summary>
         public string Title => FeatureNodeFromLayout.Title;
 
-        /// <summary>Gets the description shown.</summary>
+        /// <summary>
+        /// Gets the description shown.
+        /// </summary>
         public string Description => FeatureNodeFromLayout.Description;
 
-        /// <summary>Gets or sets the detected state, shown beside the description.</summary>
+        /// <summary>
+        /// Gets or sets the detected state, shown beside the description.
+        /// </summary>
         public string Comments
         {
-            get { return _comments; }
-            set { _comments = value; OnPropertyChanged(nameof(Comments)); }
+            get
+            {
+                return _comments;
+            }
+
+            set
+            {
+                _comments = value;
+                OnPropertyChanged("Comments");
+            }
         }
 
-        /// <summary>Gets the installed size of the feature's package.</summary>
+        /// <summary>
+        /// Gets the installed size of the feature's package.
+        /// </summary>
         public long Size { get; internal set; }
 
-        /// <summary>Gets the size to download for the feature's package.</summary>
+        /// <summary>
+        /// Gets the size to download for the feature's package.
+        /// </summary>
         public long DownloadSize { get; internal set; }
 
-        /// <summary>Gets whether the feature is shown.</summary>
+        /// <summary>
+        /// Gets whether the feature is shown.
+        /// </summary>
         public bool IsVisible { get; } = true;
 
-        /// <summary>Gets or sets whether the feature is selected in the tree.</summary>
+        /// <summary>
+        /// Gets or sets whether the feature is selected in the tree.
+        /// </summary>
         public bool IsSelected
         {
-            get { return _isSelected; }
-            set { _isSelected = value; OnPropertyChanged(nameof(IsSelected)); }
+            get
+            {
+                return _isSelected;
+            }
+
+            set
+            {
+                _isSelected = value;
+                OnPropertyChanged("IsSelected");
+            }
         }
 
-        /// <summary>Gets or sets whether the feature is chosen; its children follow it.</summary>
+        /// <summary>
+        /// Gets or sets whether the feature is chosen; its children follow it.
+        /// </summary>
         public bool IsChecked
         {
             get
@@ -93,13 +131,19 @@ namespace WixInstallBA
             }
         }
 
-        /// <summary>Gets or sets whether the feature was chosen when detection ended.</summary>
+        /// <summary>
+        /// Gets or sets whether the feature was chosen when detection ended.
+        /// </summary>
         public bool CheckedAtStart { get; internal set; }
 
-        /// <summary>Gets whether the feature can be chosen: a child only while its parent is chosen.</summary>
+        /// <summary>
+        /// Gets whether the feature can be chosen: a child only while its parent is chosen.
+        /// </summary>
         public bool IsSelectionEnabled => Parent == null || Parent.IsChecked;
 
-        /// <summary>Gets or sets the check state of the feature and its children.</summary>
+        /// <summary>
+        /// Gets or sets the check state of the feature and its children.
+        /// </summary>
         public FeatureTreeNodeState IsCheckedInFeatureTree
         {
             get
@@ -120,45 +164,99 @@ namespace WixInstallBA
             }
         }
 
-        /// <summary>Gets or sets whether a major upgrade of the feature's package was detected.</summary>
+        /// <summary>
+        /// Gets or sets whether a major upgrade of the feature's package was detected.
+        /// </summary>
         public bool IsPackageMajorUpgradeDetected
         {
-            get { return _isPackageMajorUpgradeDetected; }
-            set { _isPackageMajorUpgradeDetected = value; OnPropertyChanged(nameof(IsPackageMajorUpgradeDetected)); }
+            get
+            {
+                return _isPackageMajorUpgradeDetected;
+            }
+
+            set
+            {
+                _isPackageMajorUpgradeDetected = value;
+                OnPropertyChanged("IsPackageMajorUpgradeDetected");
+            }
         }
 
-        /// <summary>Gets whether the feature is a package the user added.</summary>
+        /// <summary>
+        /// Gets whether the feature is a package the user added.
+        /// </summary>
         public bool IsThisAddedPackage { get; internal set; }
 
-        /// <summary>Gets or sets the path of the package the user added.</summary>
+        /// <summary>
+        /// Gets or sets the path of the package the user added.
+        /// </summary>
         public string AddedPackageSourcePath
         {
-            get { return _addedPackageSourcePath; }
-            internal set { _addedPackageSourcePath = value; OnPropertyChanged(nameof(AddedPackageSourcePath)); }
+            get
+            {
+                return _addedPackageSourcePath;
+            }
+
+            internal set
+            {
+                _addedPackageSourcePath = value;
+                OnPropertyChanged("AddedPackageSourcePath");
+            }
         }
 
-        /// <summary>Gets or sets the parameters of the package the user added.</summary>
+        /// <summary>
+        /// Gets or sets the parameters of the package the user added.
+        /// </summary>
         public string CommandLineParameters
         {
-            get { return _commandLineParameters; }
-            internal set { _commandLineParameters = value; OnPropertyChanged(nameof(CommandLineParameters)); }
+            get
+            {
+                return _commandLineParameters;
+            }
+
+            internal set
+            {
+                _commandLineParameters = value;
+                OnPropertyChanged("CommandLineParameters");
+            }
         }
 
-        /// <summary>Gets or sets the state the feature ended in: its requested state when it failed.</summary>
+        /// <summary>
+        /// Gets or sets the state the feature ended in: its requested state when it failed.
+        /// </summary>
         public InstallState InstallState
         {
-            get { return _installState; }
-            set { _installState = value; OnPropertyChanged(nameof(InstallState)); }
+            get
+            {
+                return _installState;
+            }
+
+            set
+            {
+                _installState = value;
+                OnPropertyChanged("InstallState");
+            }
         }
 
-        /// <summary>Gets or sets whether the finish page lists the feature.</summary>
+        /// <summary>
+        /// Gets or sets whether the finish page lists the feature.
+        /// </summary>
         public string VisibilityOnInstallStatus
         {
-            get { return _visibilityOnInstallStatus; }
-            set { _visibilityOnInstallStatus = value; OnPropertyChanged(nameof(VisibilityOnInstallStatus)); }
+            get
+            {
+                return _visibilityOnInstallStatus;
+            }
+
+            set
+            {
+                _visibilityOnInstallStatus = value;
+                OnPropertyChanged("VisibilityOnInstallStatus");
+            }
         }
 
-        /// <summary>Gets or sets the state requested for the feature by the plan.</summary>
+        /// <summary>
+        /// Gets or sets the state requested for the feature by the plan.
+        /// </summary>
         internal InstallState RequestedState { get; set; } = InstallState.Local;
 
         #endregion
@@ -181,15 +279,15 @@ namespace WixInstallBA
                 }
             }
 
-            OnPropertyChanged(nameof(IsChecked));
+            OnPropertyChanged("IsChecked");
             for (FeatureViewModel feature = this; feature != null; feature = feature.Parent)
             {
-                feature.OnPropertyChanged(nameof(IsCheckedInFeatureTree));
+                feature.OnPropertyChanged("IsCheckedInFeatureTree");
             }
 
             foreach (FeatureViewModel child in _children)
             {
-                child.OnPropertyChanged(nameof(IsSelectionEnabled));
+                child.OnPropertyChanged("IsSelectionEnabled");
             }
         }
 
@@ -201,10 +299,14 @@ namespace WixInstallBA
     /// </summary>
     public class FeatureNodeMachineState
     {
-        /// <summary>Gets or sets whether the feature is present.</summary>
+        /// <summary>
+        /// Gets or sets whether the feature is present.
+        /// </summary>
         public bool Present { get; set; }
 
-        /// <summary>Gets or sets the state of the feature's package.</summary>
+        /// <summary>
+        /// Gets or sets the state of the feature's package.
+        /// </summary>
         public PackageState PackageState { get; set; } = PackageState.Unknown;
     }
 }

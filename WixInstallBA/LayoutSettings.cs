@@ -122,31 +122,49 @@ namespace WixInstallBA
     /// </summary>
     public class FeatureNode
     {
-        /// <summary>Gets or sets the feature's id (for a companion product, its package's id).</summary>
+        /// <summary>
+        /// Gets or sets the feature's id (for a companion product, its package's id).
+        /// </summary>
         public string Id { get; set; }
 
-        /// <summary>Gets or sets the id of the package that holds the feature.</summary>
+        /// <summary>
+        /// Gets or sets the id of the package that holds the feature.
+        /// </summary>
         public string Package { get; set; }
 
-        /// <summary>Gets or sets the title shown.</summary>
+        /// <summary>
+        /// Gets or sets the title shown.
+        /// </summary>
         public string Title { get; set; }
 
-        /// <summary>Gets or sets the description shown.</summary>
+        /// <summary>
+        /// Gets or sets the description shown.
+        /// </summary>
         public string Description { get; set; }
 
-        /// <summary>Gets or sets the parent feature's id; empty at the root.</summary>
+        /// <summary>
+        /// Gets or sets the parent feature's id; empty at the root.
+        /// </summary>
         public string Parent { get; set; }
 
-        /// <summary>Gets or sets "yes" when the feature is a companion product.</summary>
+        /// <summary>
+        /// Gets or sets "yes" when the feature is a companion product.
+        /// </summary>
         public string IsCompanionProduct { get; set; }
 
-        /// <summary>Gets or sets "yes" when the feature is a companion feature.</summary>
+        /// <summary>
+        /// Gets or sets "yes" when the feature is a companion feature.
+        /// </summary>
         public string IsCompanionFeature { get; set; }
 
-        /// <summary>Gets or sets "yes" when the feature is a dataset.</summary>
+        /// <summary>
+        /// Gets or sets "yes" when the feature is a dataset.
+        /// </summary>
         public string IsDataset { get; set; }
 
-        /// <summary>Gets or sets the name of the secondary sequence that configures the feature.</summary>
+        /// <summary>
+        /// Gets or sets the name of the secondary sequence that configures the feature.
+        /// </summary>
         public string SecondarySequence { get; set; }
     }
 }

@@ -8,7 +8,9 @@ namespace WixInstallBA
     /// </summary>
     public enum Regoptions
     {
-        /// <summary>Read the key's values and subkeys.</summary>
+        /// <summary>
+        /// Read the key's values and subkeys.
+        /// </summary>
         KEY_READ = 0x20019,
     }
 
@@ -24,10 +26,14 @@ namespace WixInstallBA
             _key = key;
         }
 
-        /// <summary>Gets HKEY_LOCAL_MACHINE in the 64-bit view.</summary>
+        /// <summary>
+        /// Gets HKEY_LOCAL_MACHINE in the 64-bit view.
+        /// </summary>
         public static RegistryKeyX LocalMachine64 => new RegistryKeyX(RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64));
 
-        /// <summary>Gets HKEY_LOCAL_MACHINE in the 32-bit view.</summary>
+        /// <summary>
+        /// Gets HKEY_LOCAL_MACHINE in the 32-bit view.
+        /// </summary>
         public static RegistryKeyX LocalMachine32 => new RegistryKeyX(RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32));
 
         /// <summary>

@@ -35,10 +35,14 @@ namespace WixInstallBA
 
         #region Properties
 
-        /// <summary>Gets the instance of the bootstrapper application.</summary>
+        /// <summary>
+        /// Gets the one instance that resolves the bundle's external payloads.
+        /// </summary>
         public static ResolveExternalPayload Instance { get; } = new ResolveExternalPayload();
 
-        /// <summary>Gets whether the last request was answered.</summary>
+        /// <summary>
+        /// Gets whether the last request was answered.
+        /// </summary>
         public bool IsInternet { get; private set; }
 
         #endregion

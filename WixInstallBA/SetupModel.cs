@@ -149,7 +149,10 @@ namespace WixInstallBA
         /// </summary>
         public string LayoutDirectory
         {
-            set { SetStringVariable("WixBundleLayoutDirectory", value); }
+            set
+            {
+                SetStringVariable("WixBundleLayoutDirectory", value);
+            }
         }
 
         /// <summary>
@@ -157,7 +160,10 @@ namespace WixInstallBA
         /// </summary>
         public Display LayoutUIMode
         {
-            set { SetStringVariable("BeLayoutDisplay", value.ToString()); }
+            set
+            {
+                SetStringVariable("BeLayoutDisplay", value.ToString());
+            }
         }
 
         /// <summary>

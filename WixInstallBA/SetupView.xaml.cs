@@ -48,7 +48,9 @@ namespace WixInstallBA
         /// </summary>
         public enum DialogType
         {
-            /// <summary>An information.</summary>
+            /// <summary>
+            /// An information.
+            /// </summary>
             Info,
         }
 
@@ -56,16 +58,24 @@ namespace WixInstallBA
 
         #region Properties
 
-        /// <summary>Gets the page shown now.</summary>
+        /// <summary>
+        /// Gets the page shown now.
+        /// </summary>
         public Grid CurrentPage { get; private set; }
 
-        /// <summary>Gets the page that shows the progress of the apply.</summary>
+        /// <summary>
+        /// Gets the page that shows the progress of the apply.
+        /// </summary>
         public Grid ProgressPage => GetPageByName("ProgressPage");
 
-        /// <summary>Gets whether the UI sequence has a page before the current one.</summary>
+        /// <summary>
+        /// Gets whether the UI sequence has a page before the current one.
+        /// </summary>
         public bool IsUISequenceContainsBackPage => _position > 0;
 
-        /// <summary>Gets whether the UI sequence has a page after the current one.</summary>
+        /// <summary>
+        /// Gets whether the UI sequence has a page after the current one.
+        /// </summary>
         public bool IsUISequenceContainsForwardPage => _position + 1 < _sequence.Count;
 
         #endregion

@@ -82,8 +82,8 @@ namespace WixInstallBA
 
             _model.PlannedActionChanged += (sender, action) =>
             {
-                OnPropertyChanged(nameof(PlannedAction));
-                OnPropertyChanged(nameof(IsLayoutAction));
+                OnPropertyChanged("PlannedAction");
+                OnPropertyChanged("IsLayoutAction");
             };
 
             BootstrapperApplication ba = _model.BootstrapperApplication;
@@ -108,17 +108,31 @@ namespace WixInstallBA
 
         #region Properties
 
-        /// <summary>Gets the action to plan.</summary>
+        /// <summary>
+        /// Gets the action to plan.
+        /// </summary>
         public LaunchAction PlannedAction => _model.PlannedAction;
 
-        /// <summary>Gets or sets the state of the bundle.</summary>
+        /// <summary>
+        /// Gets or sets the state of the bundle.
+        /// </summary>
         public InstallState InstallState
         {
-            get { return _installState; }
-            set { _installState = value; OnPropertyChanged(nameof(InstallState)); }
+            get
+            {
+                return _installState;
+            }
+
+            set
+            {
+                _installState = value;
+                OnPropertyChanged("InstallState");
+            }
         }
 
-        /// <summary>Gets or sets the maintenance page's choice: setting it plans that action.</summary>
+        /// <summary>
+        /// Gets or sets the maintenance page's choice: setting it plans that action.
+        /// </summary>
         public string MaintenanceModeAction
         {
             get
@@ -135,95 +149,185 @@ namespace WixInstallBA
                 }
 
                 _maintenanceModeAction = value;
-                OnPropertyChanged(nameof(MaintenanceModeAction));
+                OnPropertyChanged("MaintenanceModeAction");
             }
         }
 
-        /// <summary>Gets the command of the maintenance page's buttons; its parameter is the action chosen.</summary>
+        /// <summary>
+        /// Gets the command of the maintenance page's buttons; its parameter is the action chosen.
+        /// </summary>
         public RelayCommand MaintenanceModeCommand => new RelayCommand(action => MaintenanceModeAction = action.ToString());
 
-        /// <summary>Gets or sets the warning that waits for the user.</summary>
+        /// <summary>
+        /// Gets or sets the warning that waits for the user.
+        /// </summary>
         public WarningViewModel WarningViewModel
         {
-            get { return _warningViewModel; }
-            set { _warningViewModel = value; OnPropertyChanged(nameof(WarningViewModel)); }
+            get
+            {
+                return _warningViewModel;
+            }
+
+            set
+            {
+                _warningViewModel = value;
+                OnPropertyChanged("WarningViewModel");
+            }
         }
 
-        /// <summary>Gets the companion products.</summary>
+        /// <summary>
+        /// Gets the companion products.
+        /// </summary>
         public IEnumerable<CompanionProductViewModel> CompanionProductsList => _companionProductsList;
 
-        /// <summary>Gets the companion features.</summary>
+        /// <summary>
+        /// Gets the companion features.
+        /// </summary>
         public IEnumerable<CompanionProductViewModel> CompanionProductFeatureList => _companionProductFeatureList;
 
-        /// <summary>Gets the companion products and features.</summary>
+        /// <summary>
+        /// Gets the companion products and features.
+        /// </summary>
         public IEnumerable<CompanionProductViewModel> FlatenedCompanionList => _companionProductsList.Concat(_companionProductFeatureList).ToList();
 
-        /// <summary>Gets every feature, the packages the user added among them.</summary>
+        /// <summary>
+        /// Gets every feature, the packages the user added among them.
+        /// </summary>
         public ObservableCollection<FeatureViewModel> FlatenedFeatureList => _flatenedFeatureList;
 
-        /// <summary>Gets the datasets.</summary>
+        /// <summary>
+        /// Gets the datasets.
+        /// </summary>
         public IEnumerable<DatasetViewModel> BeDatasetPackagesList => _beDatasetPackagesList;
 
-        /// <summary>Gets the features by id.</summary>
+        /// <summary>
+        /// Gets the features by id.
+        /// </summary>
         public IDictionary<string, FeatureViewModel> FeatureIdToFeatureViewModelMap => _featureIdToFeatureViewModelMap;
 
-        /// <summary>Gets the feature selected in the tree.</summary>
+        /// <summary>
+        /// Gets the feature selected in the tree.
+        /// </summary>
         public FeatureViewModel SelectedFeatureViewModel => _flatenedFeatureList.FirstOrDefault(feature => feature.IsSelected);
 
-        /// <summary>Gets whether the planned action is a layout.</summary>
+        /// <summary>
+        /// Gets whether the planned action is a layout.
+        /// </summary>
         public bool IsLayoutAction => PlannedAction == LaunchAction.Layout;
 
-        /// <summary>Gets or sets whether the user may cancel.</summary>
+        /// <summary>
+        /// Gets or sets whether the user may cancel.
+        /// </summary>
         public bool IsCancelEnabled
         {
-            get { return _isCancelEnabled; }
-            set { _isCancelEnabled = value; OnPropertyChanged(nameof(IsCancelEnabled)); }
+            get
+            {
+                return _isCancelEnabled;
+            }
+
+            set
+            {
+                _isCancelEnabled = value;
+                OnPropertyChanged("IsCancelEnabled");
+            }
         }
 
-        /// <summary>Gets or sets whether a feature failed.</summary>
+        /// <summary>
+        /// Gets or sets whether a feature failed.
+        /// </summary>
         public bool InstallFailedForAFeature
         {
-            get { return _installFailedForAFeature; }
-            set { _installFailedForAFeature = value; OnPropertyChanged(nameof(InstallFailedForAFeature)); }
+            get
+            {
+                return _installFailedForAFeature;
+            }
+
+            set
+            {
+                _installFailedForAFeature = value;
+                OnPropertyChanged("InstallFailedForAFeature");
+            }
         }
 
-        /// <summary>Gets or sets why the configuration folder is not valid.</summary>
+        /// <summary>
+        /// Gets or sets why the configuration folder is not valid.
+        /// </summary>
         public string InvalidConfigDirDirectoryText
         {
-            get { return _invalidConfigDirDirectoryText; }
-            set { _invalidConfigDirDirectoryText = value; OnPropertyChanged(nameof(InvalidConfigDirDirectoryText)); }
+            get
+            {
+                return _invalidConfigDirDirectoryText;
+            }
+
+            set
+            {
+                _invalidConfigDirDirectoryText = value;
+                OnPropertyChanged("InvalidConfigDirDirectoryText");
+            }
         }
 
-        /// <summary>Gets or sets why the installation folder is not valid.</summary>
+        /// <summary>
+        /// Gets or sets why the installation folder is not valid.
+        /// </summary>
         public string InvalidInstallDirProgramFilesDirectoryText
         {
-            get { return _invalidInstallDirProgramFilesDirectoryText; }
-            set { _invalidInstallDirProgramFilesDirectoryText = value; OnPropertyChanged(nameof(InvalidInstallDirProgramFilesDirectoryText)); }
+            get
+            {
+                return _invalidInstallDirProgramFilesDirectoryText;
+            }
+
+            set
+            {
+                _invalidInstallDirProgramFilesDirectoryText = value;
+                OnPropertyChanged("InvalidInstallDirProgramFilesDirectoryText");
+            }
         }
 
-        /// <summary>Gets or sets the warning shown beside the action buttons.</summary>
+        /// <summary>
+        /// Gets or sets the warning shown beside the action buttons.
+        /// </summary>
         public string ActionButtonsWarningText
         {
-            get { return _actionButtonsWarningText; }
-            set { _actionButtonsWarningText = value; OnPropertyChanged(nameof(ActionButtonsWarningText)); }
+            get
+            {
+                return _actionButtonsWarningText;
+            }
+
+            set
+            {
+                _actionButtonsWarningText = value;
+                OnPropertyChanged("ActionButtonsWarningText");
+            }
         }
 
-        /// <summary>Gets the text of the Next button.</summary>
+        /// <summary>
+        /// Gets the text of the Next button.
+        /// </summary>
         public string NextButtonText => SetupPagesLib.Properties.Resources.NextButton_Title;
 
-        /// <summary>Gets the bundle's name.</summary>
+        /// <summary>
+        /// Gets the bundle's name.
+        /// </summary>
         public string ProductTitle => _model.SafeStringVariable("WixBundleName");
 
-        /// <summary>Gets the application that the finish page offers to start.</summary>
+        /// <summary>
+        /// Gets the application that the finish page offers to start.
+        /// </summary>
         public string ApplicationToLaunchAfterInstallation => _model.ExpandStringVariables(_model.SafeStringVariable("BeApplicationToLaunchAfterInstallation"));
 
-        /// <summary>Gets the zip of the bundle's log files, made when the setup ended.</summary>
+        /// <summary>
+        /// Gets the zip of the bundle's log files, made when the setup ended.
+        /// </summary>
         public string ZipPathAllLogFiles => _zipPathAllLogFiles;
 
-        /// <summary>Gets the name of the page where the user adds packages.</summary>
+        /// <summary>
+        /// Gets the name of the page where the user adds packages.
+        /// </summary>
         public string AddedPackagePageName => _model.SafeStringVariable("AddedPackagePageName");
 
-        /// <summary>Gets the command that plans and applies the planned action.</summary>
+        /// <summary>
+        /// Gets the command that plans and applies the planned action.
+        /// </summary>
         public RelayCommand ApplyCommand => new RelayCommand(param =>
         {
             IsCancelled = false;
@@ -231,17 +335,31 @@ namespace WixInstallBA
             _model.Engine.Plan(PlannedAction);
         });
 
-        /// <summary>Gets or sets the progress of the apply, in percent.</summary>
+        /// <summary>
+        /// Gets or sets the progress of the apply, in percent.
+        /// </summary>
         public int Progress
         {
-            get { return _progress; }
-            set { _progress = value; OnPropertyChanged(nameof(Progress)); }
+            get
+            {
+                return _progress;
+            }
+
+            set
+            {
+                _progress = value;
+                OnPropertyChanged("Progress");
+            }
         }
 
-        /// <summary>Gets whether the engine is planning or applying.</summary>
+        /// <summary>
+        /// Gets whether the engine is planning or applying.
+        /// </summary>
         internal bool IsApplying { get; private set; }
 
-        /// <summary>Gets or sets whether the user cancelled the apply: the next engine callback cancels it.</summary>
+        /// <summary>
+        /// Gets or sets whether the user cancelled the apply: the next engine callback cancels it.
+        /// </summary>
         internal bool IsCancelled { get; set; }
 
         #endregion

@@ -5,28 +5,44 @@ namespace WixInstallBA
     /// </summary>
     public enum InstallState
     {
-        /// <summary>Detection runs.</summary>
+        /// <summary>
+        /// Detection runs.
+        /// </summary>
         Initializing,
 
-        /// <summary>The bundle is not installed; a feature is not installed.</summary>
+        /// <summary>
+        /// The bundle is not installed; a feature is not installed.
+        /// </summary>
         NotPresent,
 
-        /// <summary>The bundle is installed; a feature was applied.</summary>
+        /// <summary>
+        /// The bundle is installed; a feature was applied.
+        /// </summary>
         Installed,
 
-        /// <summary>The planned action was applied.</summary>
+        /// <summary>
+        /// The planned action was applied.
+        /// </summary>
         Applied,
 
-        /// <summary>Detect, plan or apply failed.</summary>
+        /// <summary>
+        /// Detect, plan or apply failed.
+        /// </summary>
         Error,
 
-        /// <summary>A feature that failed while it was to be removed.</summary>
+        /// <summary>
+        /// A feature that failed while it was to be removed.
+        /// </summary>
         Absent,
 
-        /// <summary>A feature that failed while it was to be installed locally.</summary>
+        /// <summary>
+        /// A feature that failed while it was to be installed locally.
+        /// </summary>
         Local,
 
-        /// <summary>A feature that failed while it was to run from its source.</summary>
+        /// <summary>
+        /// A feature that failed while it was to run from its source.
+        /// </summary>
         Source,
     }
 
@@ -35,22 +51,34 @@ namespace WixInstallBA
     /// </summary>
     public enum FeatureTreeNodeState
     {
-        /// <summary>The feature and all its children are checked.</summary>
+        /// <summary>
+        /// The feature and all its children are checked.
+        /// </summary>
         Checked,
 
-        /// <summary>The feature is unchecked.</summary>
+        /// <summary>
+        /// The feature is unchecked.
+        /// </summary>
         Unchecked,
 
-        /// <summary>The feature is checked and some of its children are not.</summary>
+        /// <summary>
+        /// The feature is checked and some of its children are not.
+        /// </summary>
         Mix,
 
-        /// <summary>Same as <see cref="Checked"/>.</summary>
+        /// <summary>
+        /// Same as <see cref="Checked"/>.
+        /// </summary>
         Installed = Checked,
 
-        /// <summary>Same as <see cref="Mix"/>.</summary>
+        /// <summary>
+        /// Same as <see cref="Mix"/>.
+        /// </summary>
         Advertised = Mix,
 
-        /// <summary>Same as <see cref="Unchecked"/>.</summary>
+        /// <summary>
+        /// Same as <see cref="Unchecked"/>.
+        /// </summary>
         NotPresent = Unchecked,
     }
 
@@ -59,10 +87,14 @@ namespace WixInstallBA
     /// </summary>
     public enum RunningAppResult
     {
-        /// <summary>The applications were closed.</summary>
+        /// <summary>
+        /// The applications were closed.
+        /// </summary>
         Completed,
 
-        /// <summary>The user cancelled the setup.</summary>
+        /// <summary>
+        /// The user cancelled the setup.
+        /// </summary>
         Cancelled,
     }
 }

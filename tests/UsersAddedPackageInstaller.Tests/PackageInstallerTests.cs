@@ -81,11 +81,16 @@ namespace UsersAddedPackageInstaller.Tests
         [Theory]
         [InlineData("missing config")]
         [InlineData("missing log folder")]
+        [InlineData("malformed config")]
         public void BadArguments_EndWithExitCodeMinusOne(string what)
         {
             string config = Path.Combine(_dir, "config.xml");
             string log = Path.Combine(_dir, what == "missing log folder" ? "no-such-folder" : string.Empty, "results.xml");
-            if (what != "missing config")
+            if (what == "malformed config")
+            {
+                File.WriteAllText(config, "<Packages>");
+            }
+            else if (what != "missing config")
             {
                 new XElement("Packages").Save(config);
             }

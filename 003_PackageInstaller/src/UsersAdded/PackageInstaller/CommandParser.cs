@@ -103,7 +103,8 @@ namespace UsersAddedPackageInstaller
             }
             catch
             {
-                // don't do anything with it than exiting silently
+                // don't do anything with it than exiting silently, with the failure's exit code
+                Environment.Exit(-1);
             }
         }
     }

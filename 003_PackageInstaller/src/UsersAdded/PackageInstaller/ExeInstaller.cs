@@ -15,7 +15,7 @@ namespace UsersAddedPackageInstaller
 
         /// <summary>
         /// Exit code
-        /// empty when exit code is 0
+        /// empty when exit code is 0, the reason when the EXE could not be started
         /// </summary>
         private string m_exitCode = string.Empty;
 
@@ -41,14 +41,17 @@ namespace UsersAddedPackageInstaller
             {
                 ProcessStartInfo info = new ProcessStartInfo(this.m_packagePath);
                 info.Arguments = parameters;
-                Process process = Process.Start(info);
-                process.WaitForExit();
-                returnValue = process.ExitCode;
-                this.m_exitCode = process.ExitCode.ToString();
+                using (Process process = Process.Start(info))
+                {
+                    process.WaitForExit();
+                    returnValue = process.ExitCode;
+                    this.m_exitCode = process.ExitCode.ToString();
+                }
             }
-            catch
+            catch (System.Exception caught)
             {
                 returnValue = -1;
+                this.m_exitCode = caught.Message;
             }
 
             return returnValue;

@@ -115,22 +115,26 @@ namespace UsersAddedPackageInstaller
                             this.m_packagesToInstall.Add(package);
                         }
                     }
-                    catch
+                    catch (Exception caught)
                     {
+                        this.results.Package = this.results.Package ?? new List<ResultsPackage>();
+                        this.results.Package.Add(new ResultsPackage() { Source = (packageDefinitionNodeObject as XmlElement).GetAttribute("SourcePath"), InstallStatus = "0", Remarks = "Skipping: " + caught.Message });
                     }
                 }
             }
             catch
             {
+                throw;
             }
         }
 
         private void Serialize()
         {
             XmlSerializer writer = new XmlSerializer(typeof(Results));
-            TextWriter file = new StreamWriter(this.m_logFileXml);
-            writer.Serialize(file, this.results);
-            file.Dispose();
+            using (TextWriter file = new StreamWriter(this.m_logFileXml))
+            {
+                writer.Serialize(file, this.results);
+            }
         }
     }
 }

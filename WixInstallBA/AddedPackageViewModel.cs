@@ -178,7 +178,7 @@ namespace WixInstallBA
             {
                 var node = new FeatureNode
                 {
-                    Id = "AddedPackage" + setupViewModel.FlatenedFeatureList.Count,
+                    Id = "AddedPackage" + Guid.NewGuid().ToString("N"),
                     Package = string.Empty,
                     Title = Path.GetFileName(AddedPackagePath),
                     Description = AddedPackagePath,

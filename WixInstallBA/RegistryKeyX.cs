@@ -1,3 +1,4 @@
+using System;
 using System.Security.AccessControl;
 using Microsoft.Win32;
 
@@ -17,7 +18,7 @@ namespace WixInstallBA
     /// <summary>
     /// A registry key opened in the 32- or 64-bit view of the registry.
     /// </summary>
-    public class RegistryKeyX
+    public class RegistryKeyX : IDisposable
     {
         private readonly RegistryKey _key;
 
@@ -56,6 +57,14 @@ namespace WixInstallBA
         public object GetValue(string name)
         {
             return _key.GetValue(name);
+        }
+
+        /// <summary>
+        /// Closes the key.
+        /// </summary>
+        public void Dispose()
+        {
+            _key.Dispose();
         }
     }
 }

@@ -77,6 +77,7 @@ namespace WixInstallBA
             }
             catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
             {
+                ex.Response.Dispose();
                 WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "The proxy wants credentials for " + _downloadSource);
                 if (ProxyAuthenticationNeeded == null)
                 {
@@ -114,6 +115,7 @@ namespace WixInstallBA
             catch (WebException ex) when (ex.Response is HttpWebResponse response && response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
             {
                 // The server answered, with an error of its own.
+                response.Dispose();
             }
 
             IsInternet = true;

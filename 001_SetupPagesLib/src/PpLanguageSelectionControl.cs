@@ -159,7 +159,7 @@ namespace SetupPagesLib
                         string logName = WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleLog");
                         if( !string.IsNullOrEmpty(logName))
                         {
-                            commandLine += " " + "/l " + logName;
+                            commandLine += " " + "/l \"" + logName + "\"";
                         }
 
                         Process process = new Process();

@@ -30,15 +30,15 @@ namespace SetupPagesLib
         {
             InitializeComponent();
 
-            s_maitenanceUserControlProperty = DependencyProperty.Register("InstallState",
+            s_maitenanceUserControlProperty ??= DependencyProperty.Register("InstallState",
                 typeof(WixInstallBA.InstallState), typeof(MaintenanceUserControl),
                 new PropertyMetadata(WixInstallBA.InstallState.Initializing, new PropertyChangedCallback(IsMaintenanceModeOccurredCallback)));
 
-            s_maintenanceUserControlPlannedActionProperty = DependencyProperty.Register("PlannedAction",
+            s_maintenanceUserControlPlannedActionProperty ??= DependencyProperty.Register("PlannedAction",
                 typeof(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction), typeof(MaintenanceUserControl),
                 new PropertyMetadata(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Unknown,new PropertyChangedCallback(IsPlannedActionChangeOccurredCallBack)));
 
-            s_maintenanceUserControlActionModifiedProperty = DependencyProperty.Register("MaintenanceModeAction", 
+            s_maintenanceUserControlActionModifiedProperty ??= DependencyProperty.Register("MaintenanceModeAction", 
                 typeof(String),typeof(MaintenanceUserControl),new PropertyMetadata(String.Empty,new PropertyChangedCallback(IsActionModifiedChangeOccurredCallBack)));
         }
 

@@ -53,8 +53,9 @@ namespace SetupPagesLib
                     WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_ModalBack(sender, e, ProxySettingsPage,true);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Dispose();
                 ProxyPassword.Password = string.Empty;
                 ProxyCredentialsRetryMessage.Visibility = Visibility.Visible;
             }

@@ -68,10 +68,10 @@ namespace SetupPagesLib
 
         private bool CheckIfPackageCacheLocationIsAlreadyDefined(ref string wixPackageLocation)
         {
-            var hklm = WixInstallBA.WixInstallBA.SetupModel.IsWin64Bundle ? RegistryKeyX.LocalMachine64 : RegistryKeyX.LocalMachine32;
+            using var hklm = WixInstallBA.WixInstallBA.SetupModel.IsWin64Bundle ? RegistryKeyX.LocalMachine64 : RegistryKeyX.LocalMachine32;
             if (hklm == null) return false;
 
-            var runKey = hklm.OpenSubKey("Software\\Policies\\WiX\\Burn", Regoptions.KEY_READ);
+            using var runKey = hklm.OpenSubKey("Software\\Policies\\WiX\\Burn", Regoptions.KEY_READ);
             if (runKey == null)
                 return false;
             if (runKey.GetValue("PackageCache") == null)
@@ -128,15 +128,16 @@ namespace SetupPagesLib
                         case Error.HklmFailed:
                             ErrorMsg.Text = Properties.Resources.ErrorText_FaileToRegister;
                             WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, Properties.Resources.ErrorText_FaileToRegister);
-                            break;
+                            return;
+                        case Error.CantCreateHkcu:
                         case Error.HkcuFailed:
                             ErrorMsg.Text = Properties.Resources.ErrorText_FaileToRegister;
                             WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, Properties.Resources.ErrorText_FaileToRegister);
-                            break;
+                            return;
                         case Error.DeletedBothReg:
                             ErrorMsg.Text = Properties.Resources.ErrorText_FaileToRegister;
                             WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Failed to create registry so deleting the both registeries");
-                            break;
+                            return;
                         case Error.HklmAlreadyAvailable:
                             ErrorMsg.Text = Properties.Resources.ErrorText_AlreadyAvailable;
                             WixInstallBA.WixInstallBA.SetupModel.SetStringVariable("WixPackageCacheDirectory", textBoxString);

@@ -42,7 +42,7 @@ namespace SetupPagesLib
             var value = string.Empty;
             try
             {
-                var db = new Database(_filePath, DatabaseOpenMode.ReadOnly);
+                using var db = new Database(_filePath, DatabaseOpenMode.ReadOnly);
                 var view = db.ExecuteQuery("SELECT * FROM Property");
                 for (var i = 0; i < view.Count - 1; i += 2)
                 {
@@ -102,7 +102,7 @@ namespace SetupPagesLib
         {
             try
             {
-                if (!System.Text.RegularExpressions.Regex.IsMatch(FileVersionInfo.GetVersionInfo(Path).OriginalFilename, Regex))
+                if (string.IsNullOrEmpty(Regex) || !System.Text.RegularExpressions.Regex.IsMatch(FileVersionInfo.GetVersionInfo(Path).OriginalFilename, Regex))
                 {
                     return false;
                 }

@@ -70,6 +70,7 @@ namespace SetupPagesLib
             {
                 if (path.Contains('%'))
                 {
+                    err = SetupPagesLib.Properties.Resources.ErrorText_InvalidSymbols;
                     return false;
                 }
 
@@ -129,7 +130,7 @@ namespace SetupPagesLib
                 {
                     if (pStreamPacket.Contains(textToDetect))
                     {
-                        err = SetupPagesLib.Properties.Resources.Error_PackageCache_ExternalHardDiskErr;
+                        err = SetupPagesLib.Properties.Resources.ErrorText_InvalidSymbols;
                         return false;
                     }
                 }

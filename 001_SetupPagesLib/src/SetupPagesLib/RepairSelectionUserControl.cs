@@ -29,7 +29,8 @@ namespace SetupPagesLib
             }
             else
             {
-                this.RepairPageCancelButton.Visibility = Visibility.Hidden;
+                this.RepairPageCancelButton.Visibility = Visibility.Visible;
+                this.RepairPageBackButton.Visibility = Visibility.Visible;
             }
         }
 

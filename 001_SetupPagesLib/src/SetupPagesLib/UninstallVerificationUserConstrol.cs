@@ -46,7 +46,7 @@ namespace SetupPagesLib
             {
                 warningMessageTextBlock.Visibility = Visibility.Visible;
                 warningImage.Visibility = Visibility.Visible;
-                warningMessageTextBlock.Text = string.Format(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BeWarningOnUninstall"));
+                warningMessageTextBlock.Text = WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BeWarningOnUninstall");
             }
         }
 

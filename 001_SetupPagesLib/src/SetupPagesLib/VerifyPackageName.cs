@@ -90,7 +90,7 @@ namespace SetupPagesLib
                             return new ResultSet(true, string.Empty);
                         }
 
-                        if (!info.IsBlackListed())
+                        if (info.IsBlackListed())
                         {
                             WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard,
                                                             string.Format(SetupPagesLib.Properties.Resources.Error_BlackListed));

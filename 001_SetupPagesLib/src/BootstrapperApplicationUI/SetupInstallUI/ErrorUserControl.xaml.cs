@@ -98,7 +98,7 @@ namespace SetupPagesLib
 
             if (File.Exists(setupViewModel.ZipPathAllLogFiles))
             {
-                string argument = "/Select, " + setupViewModel.ZipPathAllLogFiles;
+                string argument = "/Select, \"" + setupViewModel.ZipPathAllLogFiles + "\"";
                 Process.Start(new ProcessStartInfo("Explorer.exe", argument));
             }
         }

@@ -284,7 +284,7 @@ namespace SetupPagesLib
                                 {
                                     if (package.Package.Equals(item.PackageID, StringComparison.InvariantCultureIgnoreCase) && package.Permanent.Contains("yes"))
                                     {
-                                        item.IsCompanionProductSelecatable = false;
+                                        item.IsCompanionFeatureSelecatable = false;
                                         item.ErrorMessageVisibility = true;
                                         item.IsSelected = false;
                                         item.ErrorMessage = SetupPagesLib.Properties.Resources.CompanionFeature_AlreadyInstalled;
@@ -302,7 +302,7 @@ namespace SetupPagesLib
                                     {
                                         if (package.Compressed.Contains("no"))
                                         {
-                                            item.IsCompanionProductSelecatable = true;
+                                            item.IsCompanionFeatureSelecatable = true;
                                         }
                                         else
                                         {

@@ -118,6 +118,7 @@ namespace SetupPagesLib
 
             if (StrValueInterpreter.YesNoToBool(feature.FeatureNodeFromLayout.IsCompanionFeature) || StrValueInterpreter.YesNoToBool(feature.FeatureNodeFromLayout.IsCompanionProduct))
             {
+                FeatureDiscriptionTextBlock.Text = string.Empty;
                 return;
             }
 

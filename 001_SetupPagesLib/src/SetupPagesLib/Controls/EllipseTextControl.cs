@@ -265,6 +265,7 @@ namespace EllipsePathControl
             String errorString = String.Empty;
             if (IsUserConfiguration) {
                 if (!CheckIfUserConfigurationPathIsValid(text)) {
+                    InvalidPath = true;
                     return;
                 }
             }

@@ -54,7 +54,6 @@ namespace SetupPagesLib
                     }
                 }
                 view = null;
-                db.Dispose();
             }
             catch { }
             return value;

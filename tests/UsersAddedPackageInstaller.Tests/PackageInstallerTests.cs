@@ -124,7 +124,7 @@ namespace UsersAddedPackageInstaller.Tests
         /// </summary>
         private int RunInstaller(string config, string results)
         {
-            string exe = Path.Combine(RepoRoot(), "003_PackageInstaller", "bin", "Debug", "net48", "UsersAddedPackageInstaller.exe");
+            string exe = Path.Combine(RepoRoot(), "UsersAddedPackageInstaller", "bin", "Debug", "net48", "UsersAddedPackageInstaller.exe");
             string arguments = $"\"/cfg={config}\" \"/log={results}\"";
             return IsWindows ? Run(exe, arguments) : Run("mono", $"\"{exe}\" {arguments}");
         }

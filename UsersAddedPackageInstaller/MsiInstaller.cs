@@ -71,9 +71,9 @@ namespace UsersAddedPackageInstaller
             Database msi = null;
             try
             {
-                msi = new Database(this.m_packageFilePath, global::Microsoft.Deployment.WindowsInstaller.DatabaseOpenMode.ReadOnly);
+                msi = new Database(this.m_packageFilePath, DatabaseOpenMode.ReadOnly);
                 System.Collections.IList records = msi.ExecuteQuery("SELECT * FROM Property");
-                for (int i = 0; i < (records.Count - 1); i++, i++)
+                for (int i = 0; i < (records.Count - 1); i += 2)
                 {
                     this.m_msiProperties[records[i].ToString()] = records[i + 1].ToString();
                 }
@@ -111,10 +111,10 @@ namespace UsersAddedPackageInstaller
             {
                 if (!string.IsNullOrEmpty(this.m_logFilePath) && Directory.Exists(Path.GetDirectoryName(this.m_logFilePath)))
                 {
-                    Installer.EnableLog(global::Microsoft.Deployment.WindowsInstaller.InstallLogModes.Verbose, this.m_logFilePath);
+                    Installer.EnableLog(InstallLogModes.Verbose, this.m_logFilePath);
                 }
 
-                global::Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(this.m_packageFilePath, parameters);
+                Installer.InstallProduct(this.m_packageFilePath, parameters);
             }
             catch (Exception caught)
             {

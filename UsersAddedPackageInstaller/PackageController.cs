@@ -104,12 +104,12 @@ namespace UsersAddedPackageInstaller
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(this.m_configXml);
-                foreach (object packageDefinitionNodeObject in doc.GetElementsByTagName("MsiPackage"))
+                foreach (XmlElement packageElement in doc.GetElementsByTagName("MsiPackage"))
                 {
                     PackageDefinition package = null;
                     try
                     {
-                        package = new PackageDefinition(packageDefinitionNodeObject as XmlElement, new List<string>() { this.m_currentDirectory, Directory.GetCurrentDirectory() });
+                        package = new PackageDefinition(packageElement, new List<string>() { this.m_currentDirectory, Directory.GetCurrentDirectory() });
                         if (package.IsValidPackage)
                         {
                             this.m_packagesToInstall.Add(package);
@@ -118,7 +118,7 @@ namespace UsersAddedPackageInstaller
                     catch (Exception caught)
                     {
                         this.results.Package = this.results.Package ?? new List<ResultsPackage>();
-                        this.results.Package.Add(new ResultsPackage() { Source = (packageDefinitionNodeObject as XmlElement).GetAttribute("SourcePath"), InstallStatus = "0", Remarks = "Skipping: " + caught.Message });
+                        this.results.Package.Add(new ResultsPackage() { Source = packageElement.GetAttribute("SourcePath"), InstallStatus = "0", Remarks = "Skipping: " + caught.Message });
                     }
                 }
             }

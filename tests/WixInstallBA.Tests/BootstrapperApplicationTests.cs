@@ -14,7 +14,7 @@ namespace WixInstallBA.Tests
     using Resources = SetupPagesLib.Properties.Resources;
 
     /// <summary>
-    /// Follows the bootstrapper application's jobs through its code and the first commit's, with EngineStandIn playing Burn.
+    /// Follows the bootstrapper application's jobs through its code and its pages', with EngineStandIn playing Burn.
     /// The model is static, as in the running setup: the tests run one after another.
     /// </summary>
     [Collection("bootstrapper application")]

@@ -12,10 +12,10 @@ namespace FenbeNo
         public void Register(BootstrapperApplication baApplication)
         {
             
-            WixInstallBA.WixInstallBA.SetupModel.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, string.Format("Setting BeBundleUIlevel={0} ({1})", (int)WixInstallBA.WixInstallBA.SetupModel.Display, WixInstallBA.WixInstallBA.SetupModel.Display.ToString()));
+            WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, string.Format("Setting BeBundleUIlevel={0} ({1})", (int)WixInstallBA.WixInstallBA.SetupModel.Display, WixInstallBA.WixInstallBA.SetupModel.Display.ToString()));
             if (WixInstallBA.WixInstallBA.SetupModel.Display == Display.None)
             {
-                WixInstallBA.WixInstallBA.SetupModel.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, string.Format("Skipping CONNECTIONClient post install launch"));
+                WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "Skipping CONNECTIONClient post install launch");
                 WixInstallBA.WixInstallBA.SetupModel.SetStringVariable("NoCCStartPostInstall", "NoStartPostInstall=1");
             }
         }

@@ -52,10 +52,7 @@ namespace SetupPagesLib
 
         public LayoutSettingsPageDataContext()
         {
-            {
-                SetupModel setupModel = WixInstallBA.WixInstallBA.SetupModel;
-                setupModel.BundlePropertyChanged = (BundlePropertyChanged)Delegate.Combine(setupModel.BundlePropertyChanged, new BundlePropertyChanged(BundlePropertyChanged));
-            }
+            WixInstallBA.WixInstallBA.SetupModel.BundlePropertyChanged += BundlePropertyChanged;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace WixInstallBA
         /// <summary>
         /// Read the key's values and subkeys.
         /// </summary>
-        KEY_READ = 0x20019,
+        KEY_READ = (int)RegistryRights.ReadKey,
     }
 
     /// <summary>

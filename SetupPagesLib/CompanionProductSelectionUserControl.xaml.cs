@@ -73,12 +73,12 @@ namespace SetupPagesLib
         private void FeaturePage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var plannedActionPath = new System.Windows.PropertyPath("PlannedAction");
-            var bindingExpression = new System.Windows.Data.Binding()
+            var binding = new System.Windows.Data.Binding()
             {
                 Path = plannedActionPath,
                 Source = DataContext
             };
-            this.SetBinding(FeatureUserControlProperty, bindingExpression);
+            this.SetBinding(FeatureUserControlProperty, binding);
         }
 
         private static void IsLaunchActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -90,7 +90,7 @@ namespace SetupPagesLib
                 SelectedItem.IsChecked = !SelectedItem.IsChecked;
             }
 
-            DisableActionButtonsBackAndDone(sender);
+            UpdateActionButtonsBackAndDone(sender);
 
         }
 
@@ -146,7 +146,7 @@ namespace SetupPagesLib
             }
         }
 
-        private void DisableActionButtonsBackAndDone(object sender)
+        private void UpdateActionButtonsBackAndDone(object sender)
         {
             TreeView treeView = this.FeatureTreeView;
             if (!treeView.HasItems)
@@ -186,10 +186,10 @@ namespace SetupPagesLib
         {
             if (WixInstallBA.WixInstallBA.SetupViewModel.IsLayoutAction)
             {
-                DatasetViewModel itemType = (DatasetViewModel)this.FeatureTreeView.SelectedItem;
-                if (itemType != null)
+                DatasetViewModel selectedItem = (DatasetViewModel)this.FeatureTreeView.SelectedItem;
+                if (selectedItem != null)
                 {
-                    itemType.FeatureViewModel.IsChecked = false;
+                    selectedItem.FeatureViewModel.IsChecked = false;
                 }
             }
         }
@@ -198,19 +198,19 @@ namespace SetupPagesLib
         {
             List<DatasetViewModel>  listItems = WixInstallBA.WixInstallBA.SetupViewModel.BeDatasetPackagesList.ToList();
 
-            return listItems.FindAll(item => item.FeatureViewModel.IsChecked && item.FeatureViewModel.IsVisible && item.FeatureViewModel.IsChecked).ToList();
+            return listItems.FindAll(item => item.FeatureViewModel.IsChecked && item.FeatureViewModel.IsVisible && item.FeatureViewModel.IsChecked);
         }
 
         private void FeatureItem_Click(object sender, RoutedEventArgs e)
         {
             this.UpdateDescriptionPane();
-            this.DisableActionButtonsBackAndDone(sender);
+            this.UpdateActionButtonsBackAndDone(sender);
         }
 
         private void FeatureItem_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             UpdateDescriptionPane();
-            DisableActionButtonsBackAndDone(sender);
+            UpdateActionButtonsBackAndDone(sender);
         }
 
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)

@@ -55,26 +55,26 @@ namespace SetupPagesLib
 				return;
 			}
 
-			string CrossCheckActionName, Tooltip;
+			string actionButtonText, actionButtonToolTip;
 
 			switch (WixInstallBA.WixInstallBA.SetupModel.PlannedAction)
 			{
 				case Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Install:
-					CrossCheckActionName = SetupPagesLib.Properties.Resources.ActionButtonName_Install;
-					Tooltip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Install;
+					actionButtonText = SetupPagesLib.Properties.Resources.ActionButtonName_Install;
+					actionButtonToolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Install;
 
 					featureUserControl.FeaturePageCancelButton_Grid.Visibility = Visibility.Collapsed;
 					featureUserControl.FeaturePageCancelButton.Visibility = Visibility.Hidden;
 					break;
 
 				case Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Layout:
-					CrossCheckActionName = SetupPagesLib.Properties.Resources.ActionButtonName_Layout;
-					Tooltip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Layout;
+					actionButtonText = SetupPagesLib.Properties.Resources.ActionButtonName_Layout;
+					actionButtonToolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Layout;
 					break;
 
 				case Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Modify:
-					CrossCheckActionName = SetupPagesLib.Properties.Resources.ActionButtonName_Modify;
-					Tooltip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Modify;
+					actionButtonText = SetupPagesLib.Properties.Resources.ActionButtonName_Modify;
+					actionButtonToolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Modify;
 
 					featureUserControl.FeaturePageCancelButton_Grid.Visibility = Visibility.Collapsed;
 					featureUserControl.FeaturePageCancelButton.Visibility = Visibility.Hidden;
@@ -82,53 +82,53 @@ namespace SetupPagesLib
 					break;
 
 				case Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Repair:
-					CrossCheckActionName = SetupPagesLib.Properties.Resources.ActionButtonName_Repair;
-					Tooltip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Repair;
+					actionButtonText = SetupPagesLib.Properties.Resources.ActionButtonName_Repair;
+					actionButtonToolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Repair;
 
 					featureUserControl.FeaturePageCancelButton_Grid.Visibility = Visibility.Collapsed;
 					featureUserControl.FeaturePageCancelButton.Visibility = Visibility.Hidden;
 					break;
 
 				case Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Uninstall:
-					CrossCheckActionName = SetupPagesLib.Properties.Resources.ActionButtonName_Uninstall;
-					Tooltip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Uninstall;
+					actionButtonText = SetupPagesLib.Properties.Resources.ActionButtonName_Uninstall;
+					actionButtonToolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Uninstall;
 
 					featureUserControl.FeaturePageCancelButton_Grid.Visibility = Visibility.Collapsed;
 					featureUserControl.FeaturePageCancelButton.Visibility = Visibility.Hidden;
 					break;
 
 				default:
-					CrossCheckActionName = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
-					Tooltip = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
+					actionButtonText = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
+					actionButtonToolTip = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
 					break;
 			}
 
-			featureUserControl.FeaturePageActionButtonText.Text = CrossCheckActionName;
-			featureUserControl.FeaturePageActionButtonName.ToolTip = Tooltip;
+			featureUserControl.FeaturePageActionButtonText.Text = actionButtonText;
+			featureUserControl.FeaturePageActionButtonName.ToolTip = actionButtonToolTip;
 		}
 		private void UpdateDescriptionPane()
 		{
-			WixInstallBA.FeatureViewModel featureTreeView = (WixInstallBA.FeatureViewModel)this.FeatureTreeView.SelectedItem;
+			WixInstallBA.FeatureViewModel selectedFeature = (WixInstallBA.FeatureViewModel)this.FeatureTreeView.SelectedItem;
 
-			if (featureTreeView == null)
+			if (selectedFeature == null)
 				return;
 
 			List<string> descriptions = new List<string>();
-			if (featureTreeView.Description != "0" && !string.IsNullOrEmpty(featureTreeView.Description))
+			if (selectedFeature.Description != "0" && !string.IsNullOrEmpty(selectedFeature.Description))
 			{
-				descriptions.Add(featureTreeView.Description);
+				descriptions.Add(selectedFeature.Description);
 			}
-			if (featureTreeView.Size > 0)
+			if (selectedFeature.Size > 0)
 			{
-				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_Size, WixInstallBA.WixInstallBA.SizeSuffix(featureTreeView.Size)));
+				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_Size, WixInstallBA.WixInstallBA.SizeSuffix(selectedFeature.Size)));
 			}
-			if (featureTreeView.DownloadSize > 0)
+			if (selectedFeature.DownloadSize > 0)
 			{
-				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_DownloadSize, WixInstallBA.WixInstallBA.SizeSuffix(featureTreeView.DownloadSize)));
+				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_DownloadSize, WixInstallBA.WixInstallBA.SizeSuffix(selectedFeature.DownloadSize)));
 			}
-			if (!string.IsNullOrEmpty(featureTreeView.Comments))
+			if (!string.IsNullOrEmpty(selectedFeature.Comments))
 			{
-				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_State, featureTreeView.Comments));
+				descriptions.Add(string.Format(SetupPagesLib.Properties.Resources.FeatureDescription_State, selectedFeature.Comments));
 			}
 
 			this.FeatureDiscriptionTextBlock.Text = string.Join("\n", descriptions.ToArray());
@@ -235,11 +235,11 @@ namespace SetupPagesLib
 		{
 			if (WixInstallBA.WixInstallBA.SetupViewModel.IsLayoutAction)
 			{
-				WixInstallBA.FeatureViewModel featureTreeView = (WixInstallBA.FeatureViewModel)this.FeatureTreeView.SelectedItem;
+				WixInstallBA.FeatureViewModel selectedFeature = (WixInstallBA.FeatureViewModel)this.FeatureTreeView.SelectedItem;
 
-				if (featureTreeView != null)
+				if (selectedFeature != null)
 				{
-					featureTreeView.IsSelected = false;
+					selectedFeature.IsSelected = false;
 				}
 			}
 		}

@@ -120,7 +120,7 @@ namespace SetupPagesLib
                 };
 
                 path = path.ToLower();
-                string pStreamPacket = path.Substring(rootDrive.Length);
+                string pathWithoutRoot = path.Substring(rootDrive.Length);
                 if (rootDrive.Length < 1)
                 {
                     err = SetupPagesLib.Properties.Resources.ErrorText_InvalidSymbols;
@@ -128,7 +128,7 @@ namespace SetupPagesLib
                 }
                 foreach (string textToDetect in unauthorisedChar)
                 {
-                    if (pStreamPacket.Contains(textToDetect))
+                    if (pathWithoutRoot.Contains(textToDetect))
                     {
                         err = SetupPagesLib.Properties.Resources.ErrorText_InvalidSymbols;
                         return false;

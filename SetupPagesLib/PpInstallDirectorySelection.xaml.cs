@@ -139,11 +139,11 @@ namespace SetupPagesLib
         #region Utility methods
         private void WorkSpaceConfigurePage()
         {
-            Grid prmPage = WixInstallBA.WixInstallBA.SetupView.GetPageByName(PpCustomWorkSpaces.CustomWorkspacePageName);
+            Grid customWorkSpacesPage = WixInstallBA.WixInstallBA.SetupView.GetPageByName(PpCustomWorkSpaces.CustomWorkspacePageName);
 
-            if (prmPage == null) return;
+            if (customWorkSpacesPage == null) return;
 
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(this, null, prmPage, true);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(this, null, customWorkSpacesPage, true);
         }
         #endregion
 

@@ -15,12 +15,12 @@ namespace SetupPagesLib
     public class InstallDirectorySettings : SetupNotifyPropertyChanged
     {
         private RelayCommand _launchHelpCommand;
-        private string _customWorkSpaceFirstLine = String.Empty;
+        private string _customOrganizationFirstLine = String.Empty;
         private string _customOrganizationFirstLineToolTip = String.Empty;
         private string _customOrganizationSecondLineToolTip = String.Empty;
-        private string _customWorkSpaceSecondLine = String.Empty;
+        private string _customOrganizationSecondLine = String.Empty;
         private string _invalidInstallProgramFilesDirectoryText;
-        private string _installConfigurationDirectoryText;
+        private string _invalidInstallConfigurationDirectoryText;
         private string _beWarningMessage = String.Empty;
         private bool _isInstallDirectoryConfigurable = true;
 
@@ -161,11 +161,11 @@ namespace SetupPagesLib
         { 
             get
             {
-                return this._customWorkSpaceFirstLine;
+                return this._customOrganizationFirstLine;
             }
             set 
             {
-                _customWorkSpaceFirstLine = value;
+                _customOrganizationFirstLine = value;
 
                 OnPropertyChanged("CustomOrganizationFirstLine");
             }
@@ -212,11 +212,11 @@ namespace SetupPagesLib
         {
             get
             {
-                return this._customWorkSpaceSecondLine;
+                return this._customOrganizationSecondLine;
             }
             set
             {
-                _customWorkSpaceSecondLine = value;
+                _customOrganizationSecondLine = value;
 
                 OnPropertyChanged("CustomOrganizationSecondLine");
             }
@@ -298,11 +298,11 @@ namespace SetupPagesLib
         {
             get
             {
-                return _installConfigurationDirectoryText;
+                return _invalidInstallConfigurationDirectoryText;
             }
             set
             {
-                _installConfigurationDirectoryText = value;
+                _invalidInstallConfigurationDirectoryText = value;
 
                 OnPropertyChanged("InvalidInstallConfigurationDirectoryText");
             }

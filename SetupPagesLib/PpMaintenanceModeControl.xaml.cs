@@ -19,7 +19,7 @@ namespace SetupPagesLib
             };
         #endregion
         #region Dependancy Properties
-        private static DependencyProperty s_maitenanceUserControlProperty = null;
+        private static DependencyProperty s_maintenanceUserControlInstallStateProperty = null;
         private static DependencyProperty s_maintenanceUserControlPlannedActionProperty = null;
         private static DependencyProperty s_maintenanceUserControlActionModifiedProperty = null;
         #endregion
@@ -30,7 +30,7 @@ namespace SetupPagesLib
         {
             InitializeComponent();
 
-            s_maitenanceUserControlProperty ??= DependencyProperty.Register("InstallState",
+            s_maintenanceUserControlInstallStateProperty ??= DependencyProperty.Register("InstallState",
                 typeof(WixInstallBA.InstallState), typeof(MaintenanceUserControl),
                 new PropertyMetadata(WixInstallBA.InstallState.Initializing, new PropertyChangedCallback(IsMaintenanceModeOccurredCallback)));
 
@@ -51,7 +51,7 @@ namespace SetupPagesLib
         {
             // Set the attached property to observe to the new view's name
             var binding = new System.Windows.Data.Binding() { Path = new PropertyPath("InstallState"), Source = this.DataContext };
-            this.SetBinding(s_maitenanceUserControlProperty, binding);
+            this.SetBinding(s_maintenanceUserControlInstallStateProperty, binding);
         }
 
         /// <summary>
@@ -62,13 +62,13 @@ namespace SetupPagesLib
         private static void IsMaintenanceModeOccurredCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MaintenanceUserControl userControl = d as MaintenanceUserControl;
-            WixInstallBA.SetupViewModel currentView = null;
-            if (userControl == null || (currentView = userControl.DataContext as WixInstallBA.SetupViewModel) == null)
+            WixInstallBA.SetupViewModel viewModel = null;
+            if (userControl == null || (viewModel = userControl.DataContext as WixInstallBA.SetupViewModel) == null)
             {
                 return;
             }
 
-            if (WixInstallBA.WixInstallBA.SetupView == null || (currentView.InstallState != WixInstallBA.InstallState.Installed))
+            if (WixInstallBA.WixInstallBA.SetupView == null || (viewModel.InstallState != WixInstallBA.InstallState.Installed))
             {
                 return;
             }

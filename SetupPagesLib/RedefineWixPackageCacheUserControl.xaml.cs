@@ -71,15 +71,15 @@ namespace SetupPagesLib
             using var hklm = WixInstallBA.WixInstallBA.SetupModel.IsWin64Bundle ? RegistryKeyX.LocalMachine64 : RegistryKeyX.LocalMachine32;
             if (hklm == null) return false;
 
-            using var runKey = hklm.OpenSubKey("Software\\Policies\\WiX\\Burn", Regoptions.KEY_READ);
-            if (runKey == null)
+            using var burnPolicyKey = hklm.OpenSubKey("Software\\Policies\\WiX\\Burn", Regoptions.KEY_READ);
+            if (burnPolicyKey == null)
                 return false;
-            if (runKey.GetValue("PackageCache") == null)
+            if (burnPolicyKey.GetValue("PackageCache") == null)
             {
                 return false;
             }
 
-            wixPackageLocation = runKey.GetValue("PackageCache").ToString();
+            wixPackageLocation = burnPolicyKey.GetValue("PackageCache").ToString();
 
             if (!string.IsNullOrEmpty(wixPackageLocation))
             {
@@ -100,9 +100,9 @@ namespace SetupPagesLib
                 return;
             }
 
-            var targetDirectory = Path.Combine(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixExtractedTempFolder")
+            var redefinePackageCacheExePath = Path.Combine(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixExtractedTempFolder")
                 ,"RedefineWixPackageCacheExe.exe");
-            if (!File.Exists(targetDirectory))
+            if (!File.Exists(redefinePackageCacheExePath))
                 return;
             if (textBoxString.EndsWith("\\"))
                 textBoxString = textBoxString.Substring(0, textBoxString.Length - 1);
@@ -111,7 +111,7 @@ namespace SetupPagesLib
                 buttons, MessageBoxImage.Warning);
             if (result != MessageBoxResult.Yes)
                 return;
-            var startInfo = new ProcessStartInfo(targetDirectory) {UseShellExecute = true, Verb = "runas",CreateNoWindow = true,
+            var startInfo = new ProcessStartInfo(redefinePackageCacheExePath) {UseShellExecute = true, Verb = "runas",CreateNoWindow = true,
                 Arguments = "\""+textBoxString+"\""};
             try
             {

@@ -14,7 +14,7 @@ namespace SetupPagesLib
 
         public RunningAppsViewModel(Action rescanAction)
         {
-            s_sResetEvent = new ManualResetEvent(false);
+            s_resetEvent = new ManualResetEvent(false);
             _rescanAction = rescanAction;
         }
 
@@ -46,22 +46,22 @@ namespace SetupPagesLib
         public void Complete()
         {
             _result = RunningAppResult.Completed;
-            s_sResetEvent.Set();
+            s_resetEvent.Set();
         }
 
         public void Cancel()
         {
             _result = RunningAppResult.Cancelled;
-            s_sResetEvent.Set();
+            s_resetEvent.Set();
         }
 
         public RunningAppResult Wait()
         {
-            s_sResetEvent.WaitOne();
+            s_resetEvent.WaitOne();
             return _result;
         }
 
-        private static ManualResetEvent s_sResetEvent = new ManualResetEvent(false);
+        private static ManualResetEvent s_resetEvent = new ManualResetEvent(false);
     }
 
     public class RunningApp

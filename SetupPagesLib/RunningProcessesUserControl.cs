@@ -8,14 +8,14 @@ namespace SetupPagesLib
     public partial class RunningProcessesUserControl : UserControlBase
     {
         private RunningAppsViewModel _runningAppsViewModel;
-        private static RunningProcessesUserControl s_sRunningAppView;
-        private static Dispatcher s_sUIThread;
+        private static RunningProcessesUserControl s_runningAppView;
+        private static Dispatcher s_uiDispatcher;
 
         public RunningProcessesUserControl()
         {
             InitializeComponent();
-            s_sUIThread = Dispatcher.CurrentDispatcher;
-            s_sRunningAppView = this;
+            s_uiDispatcher = Dispatcher.CurrentDispatcher;
+            s_runningAppView = this;
         }
 
         private void Retry_Click(object sender, RoutedEventArgs e)
@@ -42,13 +42,13 @@ namespace SetupPagesLib
 
         public static void ShowRunningApps(RunningAppsViewModel runningApps)
         {
-            if (s_sRunningAppView != null)
+            if (s_runningAppView != null)
             {
-                s_sUIThread.BeginInvoke((System.Action)(() =>
+                s_uiDispatcher.BeginInvoke((System.Action)(() =>
                     {
-                        s_sRunningAppView._runningAppsViewModel = runningApps;
-                        s_sRunningAppView.DataContext = runningApps;
-                        WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(s_sRunningAppView, null, s_sRunningAppView.RunningProcessesPage, true);
+                        s_runningAppView._runningAppsViewModel = runningApps;
+                        s_runningAppView.DataContext = runningApps;
+                        WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(s_runningAppView, null, s_runningAppView.RunningProcessesPage, true);
                     }));
             }
         }

@@ -8,8 +8,8 @@ namespace SetupPagesLib
         public void Button_ClickConfigureSelectedProduct(
             object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.Button downloadLink = sender as System.Windows.Controls.Button;
-            var dc = downloadLink.DataContext as WixInstallBA.CompanionProductViewModel;
+            System.Windows.Controls.Button configureButton = sender as System.Windows.Controls.Button;
+            var dc = configureButton.DataContext as WixInstallBA.CompanionProductViewModel;
 
             foreach(WixInstallBA.CompanionProductViewModel item in WixInstallBA.WixInstallBA.SetupViewModel.CompanionProductsList)
             {

@@ -61,13 +61,13 @@ namespace SetupPagesLib
                 return;
             }
 
-            string retVal = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();       
+            string buttonText = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();       
             string toolTip = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
 
             switch (WixInstallBA.WixInstallBA.SetupModel.PlannedAction)
             {
                 case LaunchAction.Layout:
-                    retVal = Properties.Resources.Done_Title;
+                    buttonText = Properties.Resources.Done_Title;
                     toolTip = Properties.Resources.DoneButton_ToolTip;
                     sender.FeaturePageActionButtonName.Visibility = Visibility.Hidden;
                     sender.FeaturePageActionButtonNameGrid.Visibility = Visibility.Collapsed;
@@ -77,7 +77,7 @@ namespace SetupPagesLib
 
                 case LaunchAction.Modify:
                 case LaunchAction.Repair:
-                    retVal = Properties.Resources.Done_Title;
+                    buttonText = Properties.Resources.Done_Title;
                     toolTip = Properties.Resources.DoneButton_ToolTip;
                     sender.FeaturePageActionButtonName.Visibility = Visibility.Hidden;
                     sender.FeaturePageActionButtonNameGrid.Visibility = Visibility.Collapsed;
@@ -85,12 +85,12 @@ namespace SetupPagesLib
                     break;
      
                 default:
-                    retVal = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
+                    buttonText = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
                     toolTip = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
                     break;
             }
 
-            sender.FeaturePageActionButtonText.Text = retVal;
+            sender.FeaturePageActionButtonText.Text = buttonText;
             sender.FeaturePageActionButtonName.ToolTip = toolTip;
         }
         /// <summary>

@@ -78,25 +78,25 @@ namespace SetupPagesLib
             
 
             ClearPackageValues();
-            Grid FeatureGrid = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
-            if (FeatureGrid == null) {
+            Grid addedPackagePage = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
+            if (addedPackagePage == null) {
                 return;
             }
-            ButtonClick_PageChange_ModalBack(sender, e, FeatureGrid, false);
+            ButtonClick_PageChange_ModalBack(sender, e, addedPackagePage, false);
         }
 
         void ButtonClick_PageCancel(object sender, RoutedEventArgs e)
         {
             ClearPackageValues();
 
-            Grid FeatureGrid = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
-            if (FeatureGrid == null) {
+            Grid addedPackagePage = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
+            if (addedPackagePage == null) {
                 return;
             }
-            ButtonClick_PageChange_ModalBack(sender, e, FeatureGrid, false);
+            ButtonClick_PageChange_ModalBack(sender, e, addedPackagePage, false);
         }
 
-        void PackagePathOptions_ListBoxItem_MouseEnter(object sender, MouseEventArgs e)
+        void PackagePathOptions_ListBoxItem_MouseUp(object sender, MouseEventArgs e)
         {
             ListBoxItem selectedListBoxItem = sender as ListBoxItem;
             if (selectedListBoxItem == null) {
@@ -112,14 +112,14 @@ namespace SetupPagesLib
         void PackagePathOptions_ListBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter) {
-                ListBox selectedListBoxItem = sender as ListBox;
-                if (selectedListBoxItem == null) {
+                ListBox listBox = sender as ListBox;
+                if (listBox == null) {
                     return;
                 }
-                if (selectedListBoxItem.SelectedIndex == -1) {
+                if (listBox.SelectedIndex == -1) {
                     return;
                 }
-                Object selectedItem = selectedListBoxItem.Items[selectedListBoxItem.SelectedIndex];
+                Object selectedItem = listBox.Items[listBox.SelectedIndex];
                 if (selectedItem == null) {
                     return;
                 }
@@ -150,7 +150,7 @@ namespace SetupPagesLib
             }
         }
 
-        void CommandParamHelper_ListBoxItem_MouseEnter(object sender, MouseEventArgs e)
+        void CommandParamHelper_ListBoxItem_MouseUp(object sender, MouseEventArgs e)
         {
             ListBoxItem selectedListBoxItem = sender as ListBoxItem;
             if (selectedListBoxItem == null) {
@@ -166,14 +166,14 @@ namespace SetupPagesLib
         void CommandParamHelperListBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter) {
-                ListBox selectedListBoxItem = sender as ListBox;
-                if (selectedListBoxItem == null) {
+                ListBox listBox = sender as ListBox;
+                if (listBox == null) {
                     return;
                 }
-                if (selectedListBoxItem.SelectedIndex == -1) {
+                if (listBox.SelectedIndex == -1) {
                     return;
                 }
-                Object selectedItem = selectedListBoxItem.Items[selectedListBoxItem.SelectedIndex];
+                Object selectedItem = listBox.Items[listBox.SelectedIndex];
                 if (selectedItem == null) {
                     return;
                 }
@@ -220,15 +220,15 @@ namespace SetupPagesLib
 
             ClearPackageValues();
 
-            Grid FeatureGrid = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
-            if (FeatureGrid == null) {
+            Grid addedPackagePage = WixInstallBA.WixInstallBA.SetupView.GetPageByName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("AddedPackagePageName"));
+            if (addedPackagePage == null) {
                 return;
             }
 
             _addedPackageViewModel.RemovePackageDetails();
             VerifyPackageName.RemovePackage(VerifyPackageName.GetFileID(VerifyPackageName.AddedPackPath));
 
-            ButtonClick_PageChange_ModalBack(sender, e, FeatureGrid, false);
+            ButtonClick_PageChange_ModalBack(sender, e, addedPackagePage, false);
         }
 
         void AddedPackagePage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -282,20 +282,20 @@ namespace SetupPagesLib
                 if (Button == null) {
                     return;
                 }
-                TextBox OutputDirectoryEntryTextBox = Button.Tag as TextBox;
+                TextBox pathTextBox = Button.Tag as TextBox;
 
-                if (OutputDirectoryEntryTextBox == null) {
+                if (pathTextBox == null) {
                     return;
                 }
 
                 VerifyPackageName.AddedPackRegex = WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("RegExToIgnoreAddedpackage");
-                VerifyPackageName.AddedPackPath = OutputDirectoryEntryTextBox.Text;
+                VerifyPackageName.AddedPackPath = pathTextBox.Text;
 
                 var Result = VerifyPackageName.VerifyExe();
                 if (!Result.Result)
                 {
                     UpdateSuggestionText(string.Format(Result.Message),System.Windows.Visibility.Visible);
-                    OutputDirectoryEntryTextBox.Clear();
+                    pathTextBox.Clear();
                 }
                 AddedPackagePageOkButtom.IsEnabled = Result.Result;
             }

@@ -12,12 +12,12 @@ namespace SetupPagesLib
     {
         private RelayCommand _launchHelpCommand;
         private string _invalidInstallProgramFilesDirectoryText;
-        private string _installConfigurationDirectoryText;
+        private string _invalidInstallConfigurationDirectoryText;
         private string _nextButtonText = WixInstallBA.WixInstallBA.SetupViewModel.NextButtonText;
-        private string _customWorkSpaceFirstLine = string.Empty;
+        private string _customOrganizationFirstLine = string.Empty;
         private string _customOrganizationFirstLineToolTip = string.Empty;
         private string _customOrganizationSecondLineToolTip = string.Empty;
-        private string _customWorkSpaceSecondLine = string.Empty;
+        private string _customOrganizationSecondLine = string.Empty;
         private string _beWarningMessage = string.Empty;
         private bool _isInstallDirectoryConfigurable = true;
 
@@ -129,10 +129,10 @@ namespace SetupPagesLib
 
         public string CustomOrganizationFirstLine
         {
-            get { return _customWorkSpaceFirstLine; }
+            get { return _customOrganizationFirstLine; }
             set
             {
-                _customWorkSpaceFirstLine = value;
+                _customOrganizationFirstLine = value;
                 OnPropertyChanged("CustomOrganizationFirstLine");
             }
         }
@@ -158,10 +158,10 @@ namespace SetupPagesLib
         }
         public string CustomOrganizationSecondLine
         {
-            get { return _customWorkSpaceSecondLine; }
+            get { return _customOrganizationSecondLine; }
             set
             {
-                _customWorkSpaceSecondLine = value;
+                _customOrganizationSecondLine = value;
                 OnPropertyChanged("CustomOrganizationSecondLine");
             }
         }
@@ -234,10 +234,10 @@ namespace SetupPagesLib
 
         public string InvalidInstallConfigurationDirectoryText
         {
-            get { return _installConfigurationDirectoryText; }
+            get { return _invalidInstallConfigurationDirectoryText; }
             set
             {
-                _installConfigurationDirectoryText = value;
+                _invalidInstallConfigurationDirectoryText = value;
                 OnPropertyChanged("InvalidInstallConfigurationDirectoryText");
             }
         }
